@@ -296,7 +296,7 @@ public class PdfElementInputReportGenerator
         };
         document.Add(title);
 
-        var subtitleFont = new Font(Font.FontFamily.HELVETICA, 10, Font.ITALIC, BaseColor.GRAY);
+        var subtitleFont = new Font(Font.HELVETICA, 10, Font.ITALIC, BaseColor.Gray);
         var subtitle = new Paragraph("Detailed Project Input Specification", subtitleFont)
         {
             Alignment = Element.ALIGN_CENTER,
@@ -315,7 +315,7 @@ public class PdfElementInputReportGenerator
     private void AddSectionHeader(Document document, string sectionTitle)
     {
         var table = new PdfPTable(1) { WidthPercentage = 100, SpacingBefore = 20, SpacingAfter = 10 };
-        var font = FontFactory.GetFont("Calibri", 11, Font.BOLD, BaseColor.WHITE);
+        var font = FontFactory.GetFont("Calibri", 11, Font.BOLD, BaseColor.White);
         var cell = new PdfPCell(new Phrase(sectionTitle.ToUpper(), font))
         {
             BackgroundColor = _primaryColor,
@@ -371,9 +371,9 @@ public class PdfElementInputReportGenerator
     {
         // Row colour comes from the shared toggle, so rows alternate even across several calls to
         // AddTableRowIfValue in the same section.
-        BaseColor bgColor = _alternateRow ? _secondaryColor : BaseColor.WHITE;
+        BaseColor bgColor = _alternateRow ? _secondaryColor : BaseColor.White;
         
-        var cellLabel = new PdfPCell(new Phrase(label, FontFactory.GetFont("Calibri", 10, Font.BOLD, BaseColor.DARK_GRAY)))
+        var cellLabel = new PdfPCell(new Phrase(label, FontFactory.GetFont("Calibri", 10, Font.BOLD, BaseColor.DarkGray)))
         {
             BackgroundColor = bgColor,
             BorderColor = _borderColor,
@@ -383,7 +383,7 @@ public class PdfElementInputReportGenerator
         };
         table.AddCell(cellLabel);
         
-        var cellValue = new PdfPCell(new Phrase(value ?? "-", FontFactory.GetFont("Calibri", 10, Font.NORMAL, BaseColor.BLACK)))
+        var cellValue = new PdfPCell(new Phrase(value ?? "-", FontFactory.GetFont("Calibri", 10, Font.NORMAL, BaseColor.Black)))
         {
             BackgroundColor = bgColor,
             BorderColor = _borderColor,
@@ -431,10 +431,10 @@ public class PdfElementInputReportGenerator
             SpacingBefore = 30
         };
 
-        footer.Add(new Phrase("\n\nSPECIFICATION END\n", new Font(Font.FontFamily.HELVETICA, 8, Font.ITALIC, BaseColor.GRAY)));
-        footer.Add(new Chunk(new LineSeparator(0.5f, 100, BaseColor.LIGHT_GRAY, Element.ALIGN_CENTER, -1)));
-        footer.Add(new Phrase("Northwind Assessors\n", new Font(Font.FontFamily.HELVETICA, 10, Font.BOLD, _primaryColor)));
-        footer.Add(new Phrase("info@northwind.example | www.northwind.example", new Font(Font.FontFamily.HELVETICA, 8, Font.NORMAL, BaseColor.GRAY)));
+        footer.Add(new Phrase("\n\nSPECIFICATION END\n", new Font(Font.HELVETICA, 8, Font.ITALIC, BaseColor.Gray)));
+        footer.Add(new Chunk(new LineSeparator(0.5f, 100, BaseColor.LightGray, Element.ALIGN_CENTER, -1)));
+        footer.Add(new Phrase("Northwind Assessors\n", new Font(Font.HELVETICA, 10, Font.BOLD, _primaryColor)));
+        footer.Add(new Phrase("info@northwind.example | www.northwind.example", new Font(Font.HELVETICA, 8, Font.NORMAL, BaseColor.Gray)));
 
         document.Add(footer);
     }
@@ -1180,7 +1180,7 @@ private void AddEdgeOfGlassDetails(Document document, UWindow window)
 /// <summary>
 /// Custom PDF page event helper drawing the header band, icon and footer band.
 /// </summary>
-private class PdfReportPageEventHelper : PdfPageEventHelper
+internal class PdfReportPageEventHelper : PdfPageEventHelper
 {
     private readonly BaseColor _navy;
     private readonly BaseColor _gold;
@@ -1236,7 +1236,7 @@ private class PdfReportPageEventHelper : PdfPageEventHelper
         }
         
         cb.SetFontAndSize(boldFont, 18);
-        cb.SetColorFill(BaseColor.WHITE);
+        cb.SetColorFill(BaseColor.White);
         // Baseline 40pt below the top edge, inside the 60pt band.
         cb.ShowTextAligned(Element.ALIGN_LEFT, _reportTitle, 20, pageHeight - 40, 0);
         
@@ -1251,8 +1251,10 @@ private class PdfReportPageEventHelper : PdfPageEventHelper
                 using (System.Drawing.Icon icon = new System.Drawing.Icon(iconPath))
                 {
                     using (System.Drawing.Bitmap bmp = icon.ToBitmap())
+                    using (var png = new MemoryStream())
                     {
-                        Image iconImage = Image.GetInstance(bmp, System.Drawing.Imaging.ImageFormat.Png);
+                        bmp.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                        Image iconImage = Image.GetInstance(png.ToArray());
                         iconImage.ScaleAbsolute(40, 40);
                         
                         // Center icon in the navy segment right of the gold band
@@ -1292,7 +1294,7 @@ private class PdfReportPageEventHelper : PdfPageEventHelper
         }
         
         cb.SetFontAndSize(footFont, 9);
-        cb.SetColorFill(BaseColor.WHITE);
+        cb.SetColorFill(BaseColor.White);
         cb.ShowTextAligned(Element.ALIGN_LEFT, "NORTHWIND - " + _reportTitle, 20, 10, 0);
         
         // Counts the current page only. No total page count is available when this runs.

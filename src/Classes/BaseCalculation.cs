@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using UValueCalculator.Classes.Enums;
+using static UValueCalculator.Classes.Enums;
 
 namespace UValueCalculator.Classes;
 

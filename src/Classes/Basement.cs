@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using UValueCalculator.Classes.Enums;
+using static UValueCalculator.Classes.Enums;
 
 namespace UValueCalculator.Classes;
 
@@ -314,7 +314,6 @@ public class Basement : BaseCalculation, INotifyPropertyChanged
     public override void CalculationUValue()
     {
         double basementU_Floor = 0, basementU_Wall = 0, basementU = 0;
-        UValue = 0;
 
         // Prevent re-entrancy (e.g. from a UI loop)
         if (_isCalculating) return;
@@ -325,6 +324,7 @@ public class Basement : BaseCalculation, INotifyPropertyChanged
 
         try
         {
+        UValue = 0;
         // The base layer calculation runs first, because TotalThermalResistance and the layer
         // UValue are used below.
         base.CalculationUValue();

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Xml.Serialization;
-using static UValueCalculator.Processes;
 
 namespace UValueCalculator.Classes
 {

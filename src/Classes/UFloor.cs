@@ -1221,7 +1221,7 @@ namespace UValueCalculator.Classes
             }
             return groundThermalConductivity;
         }
-        private double CharacteristicDimension()
+        public double CharacteristicDimension()
         {
             double characteristicDimension = 0;
             if (FloorArea > 0 && ExposedPerimeter > 0)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Xml.Serialization;
-using static UValueCalculator.Processes;
 
 
 namespace UValueCalculator.Classes

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Controls;
-using UValueCalculator.Windows;
 
 namespace UValueCalculator.Classes;
 
@@ -1640,13 +1639,13 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// <summary>
     ///     Gets the calculated U-value for the steel frame
     /// </summary>
-    private double GetSteelFrameUValue()
+    public double GetSteelFrameUValue()
     {
         // Calculate area-weighted average of the three steel frame U-values
         double lSideArea = (Steel_Project_LSide / 1000.0) * (WindowHeight / 1000.0); // m²
         // The height is a common factor of every area, so the weights are really the projected
         // widths. Example: 50 mm left, 50 mm right and no divider give the plain average of the
-        // first two values.
+        // left and right values.
         double rSideArea = (Steel_Project_RSide / 1000.0) * (WindowHeight / 1000.0); // m²
         double dividerArea = IncludeDivider ? (Steel_Project_Divider / 1000.0) * (WindowHeight / 1000.0) : 0; // m²
         
@@ -1655,8 +1654,8 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
         if (totalArea <= 0) return 0;
         
         double weightedSum = (lSideArea * Steel_Frame_UValue) +
-                            (rSideArea * Steel_Frame_UValue2) +
-                            (dividerArea * Steel_Frame_UValue3);
+                            (rSideArea * Steel_Frame_UValue3) +
+                            (dividerArea * Steel_Frame_UValue2);
         
         return weightedSum / totalArea;
     }
@@ -1664,7 +1663,7 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// <summary>
     ///     Gets the applicable aluminium frame U-value based on the frame configuration
     /// </summary>
-    private double GetAluminiumFrameUValue()
+    public double GetAluminiumFrameUValue()
     {
         // Calculate area-weighted average of the three aluminium frame U-values
         double lSideArea = (Aluminium_Project_LSide / 1000.0) * (WindowHeight / 1000.0); // m²
@@ -1675,8 +1674,8 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
         if (totalArea <= 0) return 0;
         
         double weightedSum = (lSideArea * Aluminium_Frame_UValue) +
-                            (rSideArea * Aluminium_Frame_UValue2) +
-                            (dividerArea * Aluminium_Frame_UValue3);
+                            (rSideArea * Aluminium_Frame_UValue3) +
+                            (dividerArea * Aluminium_Frame_UValue2);
         
         return weightedSum / totalArea;
     }
@@ -2185,8 +2184,9 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
                 l = CalculateGlazingPerimeter();
                 psiTotal = GetLinearThermalTransmittance();
             }
-            // Total frame area
-            var at = ag1 + ag2 + ag3;
+            // Total frame area: the whole area less the glazed area, which holds with or
+            // without a divider.
+            var at = agTotal - aggT;
             // Single glazing carries no edge loss, whatever the linear value holds.
             if (GlazingType == "Single")
             {
@@ -2332,15 +2332,15 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
         // Update all aluminium frame U-values
         Aluminium_Frame_UValue = CalculateAluminiumFrameUValue(Aluminium_Project_LSide, Aluminium_Developer_LSide_Inner, 
                                                                Aluminium_Developer_LSide_Outer, aluminiumFrameDepth);
-        // Here the right side writes to the second value. Without a divider, the third value keeps
-        // whatever it held before.
-        Aluminium_Frame_UValue2 = CalculateAluminiumFrameUValue(Aluminium_Project_RSide, Aluminium_Developer_RSide_Inner, 
+        // The right side writes to the third value, as the frame setters do. Without a divider,
+        // the second value keeps whatever it held before.
+        Aluminium_Frame_UValue3 = CalculateAluminiumFrameUValue(Aluminium_Project_RSide, Aluminium_Developer_RSide_Inner, 
                                                                 Aluminium_Developer_RSide_Outer, aluminiumFrameDepth);
         
         // Only update divider if present
         if (IncludeDivider)
         {
-            Aluminium_Frame_UValue3 = CalculateAluminiumFrameUValue(Aluminium_Project_Divider, Aluminium_Developer_Divider_Inner, 
+            Aluminium_Frame_UValue2 = CalculateAluminiumFrameUValue(Aluminium_Project_Divider, Aluminium_Developer_Divider_Inner, 
                                                                     Aluminium_Developer_Divider_Outer, aluminiumFrameDepth);
         }
     }
@@ -2352,13 +2352,13 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     {
         // Update all steel frame U-values
         Steel_Frame_UValue = CalculateSteelFrameUValue(Steel_Project_LSide, Steel_Developer_LSide_Inner, Steel_Developer_LSide_Outer);
-        // Without a divider, Steel_Frame_UValue3 keeps its earlier value.
-        Steel_Frame_UValue2 = CalculateSteelFrameUValue(Steel_Project_RSide, Steel_Developer_RSide_Inner, Steel_Developer_RSide_Outer);
+        // Without a divider, Steel_Frame_UValue2 keeps its earlier value.
+        Steel_Frame_UValue3 = CalculateSteelFrameUValue(Steel_Project_RSide, Steel_Developer_RSide_Inner, Steel_Developer_RSide_Outer);
         
         // Only update divider if present
         if (IncludeDivider)
         {
-            Steel_Frame_UValue3 = CalculateSteelFrameUValue(Steel_Project_Divider, Steel_Developer_Divider_Inner, Steel_Developer_Divider_Outer);
+            Steel_Frame_UValue2 = CalculateSteelFrameUValue(Steel_Project_Divider, Steel_Developer_Divider_Inner, Steel_Developer_Divider_Outer);
         }
     }
 }

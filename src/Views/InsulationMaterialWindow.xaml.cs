@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-using MaterialElement = UValueCalculator.Forms.MaterialElement;
+using MaterialElement = UValueCalculator.Classes.MaterialElement;
 
 namespace UValueCalculator.Views
 {
@@ -22,7 +22,7 @@ namespace UValueCalculator.Views
         }
 
         /// <summary>
-        /// Builds a two-level tree: one node per ElementName, with materials sorted by Name beneath
+        /// Builds a two-level tree: one node per ElementName, with materials sorted by Description beneath
         /// it. A missing file shows an error and leaves the tree empty.
         /// </summary>
         private void LoadMaterials()
@@ -43,7 +43,7 @@ namespace UValueCalculator.Views
             foreach (var group in groups)
             {
                 var groupNode = new TreeItem { Name = group.Key };
-                var sortedMaterials = group.OrderBy(e => e.Name).ToList();
+                var sortedMaterials = group.OrderBy(e => e.Description).ToList();
 
                 foreach (var mat in sortedMaterials)
                 {
@@ -52,7 +52,7 @@ namespace UValueCalculator.Views
                     string conductivityStr = mat.Conductivity?.ToString("0.###") ?? "n/a";
                     groupNode.Children.Add(new TreeItem
                     {
-                        Name = $"{mat.Name} ({conductivityStr})",
+                        Name = $"{mat.Description} ({conductivityStr})",
                         Tag = mat
                     });
                 }
@@ -82,12 +82,11 @@ namespace UValueCalculator.Views
                             ElementName = parts[0],
                             ElementType = parts[1],
                             Index = TryParseInt(parts[2]),
-                            Name = parts[3],
-                            Company = parts[2],
+                            Description = parts[3],
                             Conductivity = ParseNullableDouble(parts[4]),
                             NonBridgeWidth = ParseNullableDouble(parts[5]),
                             NonBridgeHeight = ParseNullableDouble(parts[6]),
-                            NonBridgeThickness = ParseNullableDouble(parts[7]),
+                            Thickness = ParseNullableDouble(parts[7]),
                             Density = ParseNullableDouble(parts[8]),
                             ThermalResistance = ParseNullableDouble(parts[9]),
                             BridgeName = parts.Length > 10 ? parts[10] : "",
@@ -143,7 +142,7 @@ namespace UValueCalculator.Views
             {
                 SelectedMaterial = mat;
                 SelectedLambda = mat.Conductivity ?? 0;
-                SelectedMaterialName = mat.Name;
+                SelectedMaterialName = mat.Description;
                 LambdaValue.Text = SelectedLambda.ToString("0.000");
             }
         }
