@@ -176,6 +176,7 @@ public class BaseCalculation : INotifyPropertyChanged
     {
         UValue = 0;
         TotalThermalResistance = 0;
+        InternalSurfaceResistance = Elements?.FirstOrDefault(e => e?.Name == "Internal Surface Resistance")?.ThermalResistance ?? 0;
 
         // Handle empty or null elements collection
         if (Elements == null || Elements.Count == 0)

@@ -519,10 +519,10 @@ namespace UValueCalculator.Classes
                         // Thickness in mm is converted to m; e.g. 100 mm at λ 0.04 gives R 2.5.
                         ThermalResistance = (Thickness / 1000.0) / ThermalConductivity;
                     }
-                    else if (ThermalConductivity <= 0)
+                    else if (ThermalConductivity <= 0 && Thickness > 0)
                     {
-                        // A zero thickness with a positive conductivity leaves the previous
-                        // resistance unchanged.
+                        // A zero thickness has no conductivity to derive R from, so a surface
+                        // layer given by its resistance keeps it.
                         ThermalResistance = 0.0;
                     }
                 }

@@ -1031,6 +1031,7 @@ namespace UValueCalculator.Classes
                             // DeltaBeam 0.3, RLower 2.0 and RUpper 3.0 this gives 0.3*2.0 +
                             // 0.7*3.0 = 2.7.
                             TotalThermalResistance = DeltaBeam * rLower + (1 - DeltaBeam) * rUpper;
+                            UValue = 1 / TotalThermalResistance;
                         }
                         else
                         {
@@ -1071,6 +1072,7 @@ namespace UValueCalculator.Classes
                     CalculateFixingDeltaUF();
                     CalculateTilesDeltaU();
                     CalculateFixingDeltaUB();
+                    if (RoofType == RoofTypes.FlatRoofInverted) ApplyInvertedRoofCorrection();
                     CalculateZSkinPanelUValue();
                     CalculateSheetProfileDeltaU();
                     // Runs a second time for every roof type, so DeltaBeam is recomputed after the

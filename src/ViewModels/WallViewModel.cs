@@ -543,7 +543,7 @@ namespace UValueCalculator.ViewModels
                 // Reset Wall Tie defaults if applicable
                 if (Wall.WallType == UWall.WallTypes.MasonrySolidWall || Wall.WallType == UWall.WallTypes.MasonryCavityWallUnfilled)
                 {
-                    Wall.NumPerMeterSquared = 2.5;
+                    Wall.FixingNumber = 2.5;
                     Wall.FixingCrossSec = 12.5;
                     Wall.FixingLambda = 17.0;
                 }
@@ -629,7 +629,7 @@ namespace UValueCalculator.ViewModels
             {
                 case UWall.WallTypes.MasonrySolidWall:
                 case UWall.WallTypes.MasonryCavityWallUnfilled:
-                    Wall.NumPerMeterSquared = 2.5;
+                    Wall.FixingNumber = 2.5;
                     Wall.FixingCrossSec = 12.5;
                     Wall.FixingLambda = 17.0;
                     break;
@@ -658,7 +658,7 @@ namespace UValueCalculator.ViewModels
                     Wall.AirLayer = 4;
                     break;
                 case UWall.WallTypes.DiaphragmWall:
-                    Wall.NumPerMeterSquared = 2.0;
+                    Wall.FixingNumber = 2.0;
                     Wall.FixingCrossSec = 10.0;
                     Wall.FixingLambda = 50.0;
                     Wall.FixingLayer = 2;
@@ -674,7 +674,7 @@ namespace UValueCalculator.ViewModels
                     Wall.AirLayer = 4;
                     break;
                 case UWall.WallTypes.TimberFramedWarmFrameOrHybrid:
-                    Wall.NumPerMeterSquared = 2.5;
+                    Wall.FixingNumber = 2.5;
                     Wall.FixingCrossSec = 12.0;
                     Wall.FixingLambda = 17.0;
                     Wall.FixingLayer = 5;
@@ -692,7 +692,7 @@ namespace UValueCalculator.ViewModels
                     Wall.AirLevel = 0;
                     Wall.AirLayer = 4;
                     Wall.FixingLayer = 6;
-                    Wall.NumPerMeterSquared = 3.0;
+                    Wall.FixingNumber = 3.0;
                     Wall.FixingCrossSec = 10.8;
                     Wall.FixingLambda = 17.0;
                     Wall.StudSpace = 600;
@@ -703,7 +703,7 @@ namespace UValueCalculator.ViewModels
                     Wall.AirLevel = 0;
                     Wall.AirLayer = 6;
                     Wall.FixingLayer = 6;
-                    Wall.NumPerMeterSquared = 3.0;
+                    Wall.FixingNumber = 3.0;
                     Wall.FixingCrossSec = 10.8;
                     Wall.FixingLambda = 17.0;
                     break;
@@ -742,7 +742,7 @@ namespace UValueCalculator.ViewModels
                     Wall.AirLevel = 1;
                     Wall.AirLayer = 3;
                     Wall.FixingLayer = 2;
-                    Wall.NumPerMeterSquared = 4.0;
+                    Wall.FixingNumber = 4.0;
                     Wall.FixingCrossSec = 10.0;
                     Wall.FixingLambda = 50.0;
                     Wall.FixingRecessed = 0; 
@@ -755,7 +755,7 @@ namespace UValueCalculator.ViewModels
                     Wall.PointThermalTransmittance = 0.036;
                     break;
                 case UWall.WallTypes.OtherExternalWallType:
-                    Wall.NumPerMeterSquared = 4.0;
+                    Wall.FixingNumber = 4.0;
                     Wall.FixingCrossSec = 80;
                     Wall.FixingLambda = 17.0;
                     break;
