@@ -139,7 +139,8 @@ public partial class MainWindow : Window
     {
         var window = new UValueCalculator.Views.MaterialLibraryWindow();
         window.Owner = this;
-        window.ShowDialog();
+        if (window.ShowDialog() == true && window.SelectedMaterial != null)
+            AddMaterialToActiveView(window.SelectedMaterial);
     }
 
     // --- Drop Handling ---
@@ -867,6 +868,9 @@ public partial class MainWindow : Window
                 Projects.Remove(current);
                 // Also remove from CurrentData if loaded there
                 CurrentData.Instance.Uproj?.SAPUValues.Remove(current);
+                // As in New, nothing may refer to the deleted element, so the reports find no
+                // selection.
+                CurrentData.Instance.SelectedUinfo = null;
                 NavigateToHome();
             }
         }
@@ -1167,6 +1171,8 @@ public partial class MainWindow : Window
             if (index > 0)
             {
                 Projects.Move(index, index - 1);
+                // The saved project keeps the order of the list.
+                if (CurrentData.Instance.Uproj != null) CurrentData.Instance.Uproj.SAPUValues = Projects.ToList();
                 // Re-scroll if needed, though selection stays same
                 LvUValues.ScrollIntoView(current);
             }
@@ -1183,6 +1189,7 @@ public partial class MainWindow : Window
             if (index < Projects.Count - 1)
             {
                 Projects.Move(index, index + 1);
+                if (CurrentData.Instance.Uproj != null) CurrentData.Instance.Uproj.SAPUValues = Projects.ToList();
                 LvUValues.ScrollIntoView(current);
             }
         }
