@@ -128,40 +128,14 @@ namespace UValueCalculator.ViewModels
         }
 
         /// <summary>
-        /// Adds a layer from a material, as FloorViewModel does, just above the external surface.
+        /// Adds a layer from a material, built as FloorViewModel builds it, just above the
+        /// external surface.
         /// </summary>
         public void AddLayerFromMaterial(MaterialElement material)
         {
             if (material == null) return;
 
-            var layer = new UElement
-            {
-                Name = !string.IsNullOrWhiteSpace(material.ElementName) ? material.ElementName :
-                       (!string.IsNullOrWhiteSpace(material.Description) ? material.Description : "Unknown Material"),
-                Description = material.Description ?? material.ElementName,
-                Thickness = material.Thickness ?? 100.0,
-                ThermalConductivity = material.Conductivity ?? 0.04,
-                ThermalResistance = material.ThermalResistance ?? 0.0,
-                Category = "Basement",
-                Density = material.Density ?? 0.0,
-                HeatFlow = material.SpecificHeatCapacity ?? 0.0,
-                IsBridged = material.BridgeWidth.HasValue && material.BridgeWidth.Value > 0,
-                BridgeName = material.BridgeName,
-                BridgeConductivity = material.BridgeConductivity ?? 0.0,
-                BridgeResistance = material.BridgeResistance ?? 0.0,
-                BridgeWidth = material.BridgeWidth ?? 0.0,
-                Width = material.NonBridgeWidth ?? 0.0,
-                Height = material.NonBridgeHeight ?? 0.0,
-                IsAirLayer = material.ElementName.Contains("Air", StringComparison.OrdinalIgnoreCase) ||
-                             material.ElementType.Contains("Air", StringComparison.OrdinalIgnoreCase) ||
-                             (material.Description != null && material.Description.Contains("Air", StringComparison.OrdinalIgnoreCase))
-            };
-
-            // Recalculate resistance if not directly provided
-            if (layer.ThermalConductivity > 0 && layer.Thickness > 0 && layer.ThermalResistance == 0)
-            {
-                layer.ThermalResistance = layer.Thickness / 1000.0 / layer.ThermalConductivity;
-            }
+            var layer = FloorViewModel.LayerFromMaterial(material, "Basement");
 
             _isApplyingDefaults = true;
             var externalLayer = Basement.Elements.FirstOrDefault(e => e.Name == "External Surface Resistance");

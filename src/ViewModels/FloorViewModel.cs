@@ -683,6 +683,27 @@ namespace UValueCalculator.ViewModels
         {
             if (material == null) return;
 
+            var layer = LayerFromMaterial(material, "Floor");
+
+            var externalLayer = Floor.Elements.FirstOrDefault(e => e.Name == "External Surface Resistance");
+            if (externalLayer != null)
+            {
+                Floor.Elements.Insert(Floor.Elements.IndexOf(externalLayer), layer);
+            }
+            else
+            {
+                Floor.Elements.Add(layer);
+            }
+
+            Calculate(null);
+        }
+
+        /// <summary>
+        /// The layer that a material becomes, in the given category; the basement view model
+        /// builds its layers the same way.
+        /// </summary>
+        internal static UElement LayerFromMaterial(MaterialElement material, string category)
+        {
             var layer = new UElement
             {
                 Name = !string.IsNullOrWhiteSpace(material.ElementName) ? material.ElementName :
@@ -691,7 +712,7 @@ namespace UValueCalculator.ViewModels
                 Thickness = material.Thickness ?? 100.0,
                 ThermalConductivity = material.Conductivity ?? 0.04,
                 ThermalResistance = material.ThermalResistance ?? 0.0,
-                Category = "Floor",
+                Category = category,
                 Density = material.Density ?? 0.0,
                 HeatFlow = material.SpecificHeatCapacity ?? 0.0,
                 IsBridged = material.BridgeWidth.HasValue && material.BridgeWidth.Value > 0,
@@ -711,18 +732,7 @@ namespace UValueCalculator.ViewModels
             {
                 layer.ThermalResistance = layer.Thickness / 1000.0 / layer.ThermalConductivity;
             }
-
-            var externalLayer = Floor.Elements.FirstOrDefault(e => e.Name == "External Surface Resistance");
-            if (externalLayer != null)
-            {
-                Floor.Elements.Insert(Floor.Elements.IndexOf(externalLayer), layer);
-            }
-            else
-            {
-                Floor.Elements.Add(layer);
-            }
-
-            Calculate(null);
+            return layer;
         }
 
         private void SelectMaterial(object parameter)
