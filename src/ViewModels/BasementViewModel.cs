@@ -34,20 +34,13 @@ namespace UValueCalculator.ViewModels
         public BasementViewModel(Basement basement = null)
         {
             Basement = basement ?? new Basement();
+            Basement.PropertyChanged += Basement_PropertyChanged;
+            Basement.Elements.ListChanged += Elements_ListChanged;
 
             if (basement != null)
             {
                 UValueInfo uinfo = CurrentData.Instance.SelectedUinfo;
-                if (uinfo != null)
-                {
-                    uinfo.Type = Basement.BasementType.ToString();
-                }
-            }
-
-            Basement.PropertyChanged += Basement_PropertyChanged;
-            Basement.Elements.ListChanged += Elements_ListChanged;
-            if (basement != null)
-            {
+                if (uinfo != null) uinfo.Type = Basement.BasementType.ToString();
                 UpdateFixedLayers();
                 Calculate();
             }
