@@ -102,7 +102,7 @@ namespace UValueCalculator.Report
             AddSectionHeader(doc, "LAYERS");
             var table = CreateTable(5);
             table.SetWidths(new float[] { 34f, 14f, 14f, 14f, 24f });
-            foreach (var title in new[] { "Layer", "Thickness (mm)", "λ (W/mK)", "R (m²K/W)", "Bridge" })
+            foreach (var title in new[] { "Layer", "Thickness (mm)", "Lambda (W/mK)", "R (m²K/W)", "Bridge" })
             {
                 table.AddCell(new PdfPCell(new Phrase(title, FontFactory.GetFont("Calibri", 9, Font.BOLD, BaseColor.White)))
                 {
@@ -115,7 +115,7 @@ namespace UValueCalculator.Report
             foreach (var layer in calc.Elements.Where(e => e != null))
             {
                 string bridge = layer.IsBridged
-                    ? $"{layer.BridgeName} λ {layer.BridgeConductivity:0.###}, R {layer.BridgeResistance:0.###}, {layer.BridgePortion * 100:0.##}%"
+                    ? $"{layer.BridgeName} Lambda {layer.BridgeConductivity:0.###}, R {layer.BridgeResistance:0.###}, {layer.BridgePortion * 100:0.##}%"
                     : "-";
                 AddCells(table, layer.Name, layer.Thickness.ToString("0.#"), layer.ThermalConductivity.ToString("0.####"),
                     layer.ThermalResistance.ToString("0.####"), bridge);
@@ -159,7 +159,7 @@ namespace UValueCalculator.Report
                     break;
                 case UFloor f:
                     AddRow(table, "Characteristic Dimension B' (m):", f.CharacteristicDimension().ToString("F3"));
-                    AddRow(table, "Ground λ (W/mK):", f.LambdaGround.ToString("F3"));
+                    AddRow(table, "Ground Lambda (W/mK):", f.LambdaGround.ToString("F3"));
                     AddRow(table, "Uf (W/m²K):", f.Uf.ToString("F4"));
                     AddRow(table, "Ug (W/m²K):", f.Ug.ToString("F4"));
                     AddRow(table, "Ux (W/m²K):", f.Ux.ToString("F4"));
@@ -169,7 +169,7 @@ namespace UValueCalculator.Report
                 case Basement b:
                     AddRow(table, "Basement Type:", b.BasementType.ToString());
                     AddRow(table, "Characteristic Dimension B' (m):", b.FloorCharacteristicDimensionB.ToString("F3"));
-                    AddRow(table, "Ground λ (W/mK):", b.LambdaGround.ToString("F3"));
+                    AddRow(table, "Ground Lambda (W/mK):", b.LambdaGround.ToString("F3"));
                     AddRow(table, "Average Depth (m):", b.AveDepth.ToString("F3"));
                     AddRow(table, "Floor / Walls Included:", $"{(b.IncludeFloor ? "Yes" : "No")} / {(b.IncludeWalls ? "Yes" : "No")}");
                     break;

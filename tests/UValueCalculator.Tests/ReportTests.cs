@@ -40,6 +40,7 @@ namespace UValueCalculator.Tests
             Assert.Contains("North wall", text);
             Assert.Contains("BS EN ISO 6946", text);
             Assert.Contains("Mineral wool", text);
+            Assert.Contains("Lambda", text);
             Assert.Contains(wall.UValue.ToString("F4"), text);
             File.Delete(path);
         }
