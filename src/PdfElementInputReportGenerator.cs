@@ -473,7 +473,7 @@ public class PdfElementInputReportGenerator
         {
             AddTableRow(table, "Air Gap Level:", wall.AirLevel.ToString());
             AddPropertyRowIfValue(table, "Air Gap Layer:", wall.AirLayer);
-            AddPropertyRowIfValue(table, "Air Gap ΔU:", wall.AirDeltaU);
+            AddPropertyRowIfValue(table, "Air Gap Delta U:", wall.AirDeltaU);
         }
         
         document.Add(table);
@@ -555,7 +555,7 @@ public class PdfElementInputReportGenerator
             case URoof.RoofTypes.PitchedRoofInsulatedSlopeFlatCeiling:
                 AddPropertyRowIfValue(table, "Pitch Angle:", roof.Pitched);
                 AddPropertyRowIfValue(table, "Space Layer:", roof.RoofSpacelayer);
-                AddPropertyRowIfValue(table, "Pitch Correction ΔU:", roof.DeltaPitched);
+                AddPropertyRowIfValue(table, "Pitch Correction Delta U:", roof.DeltaPitched);
                 break;
                 
             case URoof.RoofTypes.FlatRoofInsulationBetweenTimberJoists:
@@ -564,14 +564,14 @@ public class PdfElementInputReportGenerator
                 AddPropertyRowIfValue(table, "Beam Depth (in):", roof.BeamDepth);
                 AddTableRow(table, "50mm Flange:", roof.OffGroundJoistFlange50 ? "Yes" : "No");
                 AddTableRow(table, "80mm Flange:", roof.OffGroundJoistFlange80 ? "Yes" : "No");
-                AddPropertyRowIfValue(table, "Beam ΔU:", roof.DeltaBeam);
+                AddPropertyRowIfValue(table, "Beam Delta U:", roof.DeltaBeam);
                 break;
                 
             case URoof.RoofTypes.FlatRoofInverted:
                 AddPropertyRowIfValue(table, "Inversion Factor:", roof.FactorRoofInverted);
                 AddPropertyRowIfValue(table, "Precipitation Rate:", roof.RateRoofInverted);
                 AddPropertyRowIfValue(table, "Inversion Layer:", roof.InvertedLayerNum);
-                AddPropertyRowIfValue(table, "Inversion ΔU:", roof.DeltaInverted);
+                AddPropertyRowIfValue(table, "Inversion Delta U:", roof.DeltaInverted);
                 break;
                 
             case URoof.RoofTypes.TwinSkinMetalPanelBracketSystem:
@@ -579,7 +579,7 @@ public class PdfElementInputReportGenerator
                 AddTableRowIfNotEmpty(table, "Spacer Type:", roof.SpacerDetailType);
                 AddPropertyRowIfValue(table, "Spacer Lambda:", roof.SpacerLambda);
                 AddPropertyRowIfValue(table, "Spacer Separation (in):", roof.SpacerSeperation);
-                AddPropertyRowIfValue(table, "Spacer ΔU:", roof.DeltaSpacer);
+                AddPropertyRowIfValue(table, "Spacer Delta U:", roof.DeltaSpacer);
                 break;
         }
         
@@ -589,7 +589,7 @@ public class PdfElementInputReportGenerator
             AddTableRow(table, "Air Gap Properties:", "");
             AddPropertyRowIfValue(table, "  Air Gap Level:", roof.AirLevel);
             AddPropertyRowIfValue(table, "  Air Gap Layer:", roof.AirLayer);
-            AddPropertyRowIfValue(table, "  Air Gap ΔU:", roof.AirDeltaU);
+            AddPropertyRowIfValue(table, "  Air Gap Delta U:", roof.AirDeltaU);
         }
         
         // Fixings
@@ -602,7 +602,7 @@ public class PdfElementInputReportGenerator
                 AddPropertyRowIfValue(table, "  Number of Fixings:", roof.RoofNumFixing);
                 AddPropertyRowIfValue(table, "  Cross Section (in²):", roof.RoofCrossSection);
                 AddPropertyRowIfValue(table, "  Lambda:", roof.FixingLambdaF);
-                AddPropertyRowIfValue(table, "  Fixing ΔU:", roof.DeltaLambdaF);
+                AddPropertyRowIfValue(table, "  Fixing Delta U:", roof.DeltaLambdaF);
             }
             if (roof.DeltaLambdaB > 0)
             {
@@ -610,7 +610,7 @@ public class PdfElementInputReportGenerator
                 AddPropertyRowIfValue(table, "  Number of Brackets:", roof.RoofNumB);
                 AddPropertyRowIfValue(table, "  Bracket Cross Section (in²):", roof.RoofCrossSectionB);
                 AddPropertyRowIfValue(table, "  Bracket Lambda:", roof.FixingLambdaB);
-                AddPropertyRowIfValue(table, "  Bracket ΔU:", roof.DeltaLambdaB);
+                AddPropertyRowIfValue(table, "  Bracket Delta U:", roof.DeltaLambdaB);
             }
         }
         
@@ -622,7 +622,7 @@ public class PdfElementInputReportGenerator
             AddPropertyRowIfValue(table, "  Width (in):", roof.SheetProfileWidth);
             AddPropertyRowIfValue(table, "  Depth (in):", roof.SheetProfileDepth);
             AddTableRow(table, "  Insulation Compressed:", roof.SheetProfileInsulationCompressed ? "Yes" : "No");
-            AddPropertyRowIfValue(table, "  Sheet Profile ΔU:", roof.DeltaLambdaSheet);
+            AddPropertyRowIfValue(table, "  Sheet Profile Delta U:", roof.DeltaLambdaSheet);
         }
         
         // Loft fraction
@@ -631,7 +631,7 @@ public class PdfElementInputReportGenerator
             AddTableRow(table, "Loft Hatch Details:", "");
             AddPropertyRowIfValue(table, "  Fraction (%):", roof.LoftFraction);
             AddPropertyRowIfValue(table, "  Insulation Thickness (in):", roof.RoofloftInsulationThickness);
-            AddPropertyRowIfValue(table, "  Loft Hatch ΔU:", roof.DelatLoftFraction);
+            AddPropertyRowIfValue(table, "  Loft Hatch Delta U:", roof.DelatLoftFraction);
         }
         
         document.Add(table);

@@ -21,7 +21,7 @@ public class Basement : BaseCalculation, INotifyPropertyChanged
     private double _aveDepth;
     private double _floorHeight;
     private double _thermalResistanceFloor;
-    private double _airChangeRate;
+    private double _airChangeRate = 0.3;
     private double _thermalResistanceWall;
     private double _uValueWallAboveGround = 0.5;
     private double _internalTemperature;
@@ -400,11 +400,9 @@ public class Basement : BaseCalculation, INotifyPropertyChanged
         if (UValueCorrection)
         {
             var dR = UValueCorrectionDelta;         // may be negative
-            // The delta is added to the conductance 1/R, not to R, and the reciprocal of that sum
-            // is then added on top of the basement U. A zero resistance makes this infinite.
-            var newR = 1.0 / TotalThermalResistance + dR;
+            var newR = TotalThermalResistance + dR;
 
-            var U_eff = 1.0 / newR;
+            var U_eff = 1.0 / newR - 1.0 / TotalThermalResistance;
 
             UValue += U_eff; // adjust el. U-value by the UValueCorrection Delta Key
         }
@@ -428,7 +426,7 @@ public class Basement : BaseCalculation, INotifyPropertyChanged
 
         const double rsi = 0.17;     // Internal surface resistance
         const double re = 0.04;      // External surface resistance
-        const double airChanges = 0.3; // Ventilation air change rate of the unheated basement
+        double airChanges = AirChangeRate; // Ventilation air change rate of the unheated basement
 
         // Use stored geometry/property values
         double areaF = FloorArea;
@@ -482,10 +480,9 @@ public class Basement : BaseCalculation, INotifyPropertyChanged
         double volume = areaF * depth;
         double walls = equation1 * (depth * ePerm);                    // Uwa
         // This term uses the conductance 1/WeightedAverageResistance, or 0.5 when there is none,
-        // multiplied by depth times perimeter. Depth is floored at 0.001.
-        double floors = floorArea * (Math.Max(0.001, depth) * ePerm);  // Uf
-        // Ventilation heat loss is 0.33·n·V with n fixed at 0.3, so AirChangeRate has no effect
-        // here. 100 m² × 2 m gives 0.33 × 0.3 × 200 = 19.8.
+        // multiplied by floor height times perimeter. Floor height is floored at 0.001.
+        double floors = floorArea * (Math.Max(0.001, FloorHeight) * ePerm);  // Uf
+        // Ventilation heat loss is 0.33·n·V. 100 m² × 2 m at n 0.3 gives 0.33 × 0.3 × 200 = 19.8.
         double vent = 0.33 * airChanges * volume;                      // 0.33 n V
 
         var total = ground + walls + floors + vent;

@@ -948,9 +948,7 @@ namespace UValueCalculator.Classes
 
                             Calculate_EdgeInsulationCorrection();
 
-                            // The fixing correction is added once inside Ur and again after the
-                            // series combination.
-                            U_floor = gamma + DeltaUFixing + EdgeOverall;
+                            U_floor = gamma + EdgeOverall;
                             UValue = U_floor;
                         }
                         break;

@@ -1028,9 +1028,9 @@ namespace UValueCalculator.Classes
                             double rUpper = RUpper;
                             double rLower = RLower;
                             // A DeltaBeam-weighted blend of the two bounds. For example, with
-                            // DeltaBeam 0.3, RLower 2.0 and RUpper 3.0 this gives 0.3*2.0 +
-                            // 0.7*3.0 = 2.7.
-                            TotalThermalResistance = DeltaBeam * rLower + (1 - DeltaBeam) * rUpper;
+                            // DeltaBeam 0.3, RLower 2.0 and RUpper 3.0 this gives 0.3*3.0 +
+                            // 0.7*2.0 = 2.3.
+                            TotalThermalResistance = DeltaBeam * rUpper + (1 - DeltaBeam) * rLower;
                             UValue = 1 / TotalThermalResistance;
                         }
                         else
@@ -1514,9 +1514,7 @@ namespace UValueCalculator.Classes
         private double CalculateLoftHatchCorrection(double ceilingU)
         {
             double hatchU = GetHatchUValue();
-            // The hatch U that was looked up is not used. The constant 2 is applied to the
-            // ceilingU that is passed in.
-            return LoftFraction * (2 - ceilingU);
+            return LoftFraction * (hatchU - ceilingU);
         }
 
         private double GetHatchUValue()
@@ -1655,7 +1653,8 @@ namespace UValueCalculator.Classes
             // Tapered layer taken at its mean thickness
             double rTapered = (baseThicknessM + taperThicknessM / 2.0) / taperedLambda;
             double uRect = 1.0 / (rOthers + rTapered);
-            double uApex = 1.0 / (rOthers + rTapered);
+            double rApex = (baseThicknessM + TaperedThicknessApex / 1000.0 / 2.0) / taperedLambda;
+            double uApex = 1.0 / (rOthers + rApex);
 
             double areaRect = TaperedAreaRectangular;
             double areaApex = TaperedAreaApex;

@@ -186,13 +186,7 @@ namespace UValueCalculator.Classes
                     CalculateTilesDeltaU();
                     CalculateRailU();
 
-                    // The sheet profile term is computed only when the compressed flag is set. The
-                    // 1.1 factor inside that method is therefore always applied whenever the term
-                    // is nonzero.
-                    if (SheetProfileInsulationCompressed)
-                    {
-                        CalculateSheetProfileDeltaU();
-                    }
+                    CalculateSheetProfileDeltaU();
 
                     CalculateZSkinPanelUValue();
                     CalculateConnextor_DeltaU();
@@ -205,15 +199,16 @@ namespace UValueCalculator.Classes
 
                     // For steel frames the final value is built from the upper and lower
                     // resistance limits weighted by DeltaStud. Example: DeltaStud 0.6, RUpper 5,
-                    // RLower 4 gives R = 0.6×5 + 0.4×4 = 4.6, so U′ = 0.2174, plus AirDeltaU. No
-                    // other corrections are added, and this result is not rounded to 6 places.
+                    // RLower 4 gives R = 0.6×5 + 0.4×4 = 4.6, so U′ = 0.2174, plus AirDeltaU and
+                    // FixingDeltaU. No other corrections are added, and this result is not rounded
+                    // to 6 places.
                     if (WallType == WallTypes.LightSteelFrameColdFrame ||
                         WallType == WallTypes.LightSteelFrameHybrid ||
                         WallType == WallTypes.LightSteelFrameWarmFrame)
                     {
                         double rCombined = DeltaStud * RUpper + (1 - DeltaStud) * RLower;
                         uPrime_Total = 1 / rCombined;
-                        UValue = uPrime_Total + AirDeltaU;
+                        UValue = uPrime_Total + AirDeltaU + FixingDeltaU;
                         // Clearing the flag and raising the notifications here repeats what the
                         // finally block does anyway after the return.
                         _isCalculating = false;
@@ -673,9 +668,6 @@ namespace UValueCalculator.Classes
         {
             AirDeltaU = 0;
 
-            // The twin-skin value set here is kept only when the layer checks below pass and the
-            // type reaches the last branch. Even then that branch replaces it, or returns without
-            // change when the resistances are not positive.
             if (WallType == WallTypes.TwinSkinMetalPanelSpacer)
             {
                 double twinSkinResult;
@@ -688,6 +680,7 @@ namespace UValueCalculator.Classes
                 }
 
                 AirDeltaU = twinSkinResult;
+                return;
             }
 
             // A layer index out of range, or equal to 0, is replaced by the first layer found by

@@ -132,29 +132,29 @@ namespace UValueCalculator.Report
             switch (calc)
             {
                 case UWall w:
-                    AddRow(table, "Air Gap ΔU:", w.AirDeltaU.ToString("F4"));
-                    AddRow(table, "Wall Ties ΔU:", w.WallTilesDeltaU.ToString("F4"));
-                    AddRow(table, "Wall Bracket ΔU:", w.WallBracketDeltaU.ToString("F4"));
-                    AddRow(table, "Fixings ΔU:", w.FixingDeltaU.ToString("F4"));
-                    AddRow(table, "Rail ΔU:", w.DeltaRail.ToString("F4"));
+                    AddRow(table, "Air Gap Delta U:", w.AirDeltaU.ToString("F4"));
+                    AddRow(table, "Wall Ties Delta U:", w.WallTilesDeltaU.ToString("F4"));
+                    AddRow(table, "Wall Bracket Delta U:", w.WallBracketDeltaU.ToString("F4"));
+                    AddRow(table, "Fixings Delta U:", w.FixingDeltaU.ToString("F4"));
+                    AddRow(table, "Rail Delta U:", w.DeltaRail.ToString("F4"));
                     AddRow(table, "Stud Factor:", w.DeltaStud.ToString("F4"));
-                    AddRow(table, "Sheet Profile ΔU:", w.SheetProfileDelta.ToString("F4"));
-                    AddRow(table, "Spacer ΔU:", w.SpaceDeltaUDeltaU.ToString("F4"));
-                    AddRow(table, "Formwork ΔU:", w.FormworkDeltaUV.ToString("F4"));
-                    AddRow(table, "Rainscreen ΔU:", w.RainScreedDeltaU.ToString("F4"));
-                    AddRow(table, "Brackets ΔU:", w.BracketDeltaU.ToString("F4"));
-                    AddRow(table, "Wind Posts ΔU:", w.WindPostDeltaU.ToString("F4"));
+                    AddRow(table, "Sheet Profile Delta U:", w.SheetProfileDelta.ToString("F4"));
+                    AddRow(table, "Spacer Delta U:", w.SpaceDeltaUDeltaU.ToString("F4"));
+                    AddRow(table, "Formwork Delta U:", w.FormworkDeltaUV.ToString("F4"));
+                    AddRow(table, "Rainscreen Delta U:", w.RainScreedDeltaU.ToString("F4"));
+                    AddRow(table, "Brackets Delta U:", w.BracketDeltaU.ToString("F4"));
+                    AddRow(table, "Wind Posts Delta U:", w.WindPostDeltaU.ToString("F4"));
                     break;
                 case URoof r:
-                    AddRow(table, "Loft Hatch Fraction ΔU:", r.DelatLoftFraction.ToString("F4"));
-                    AddRow(table, "Loft Hatch Thickness ΔU:", r.DelatLoftThickness.ToString("F4"));
-                    AddRow(table, "Sheet Profile ΔU:", r.DeltaLambdaSheet.ToString("F4"));
-                    AddRow(table, "Air Gap ΔU:", r.AirDeltaU.ToString("F4"));
-                    AddRow(table, "Spacer ΔU:", r.DeltaSpacer.ToString("F4"));
-                    AddRow(table, "Brackets ΔU:", r.DeltaLambdaB.ToString("F4"));
-                    AddRow(table, "Inverted Roof ΔU:", r.DeltaInverted.ToString("F4"));
-                    AddRow(table, "Fixings ΔU:", r.DeltaLambdaF.ToString("F4"));
-                    AddRow(table, "Tiles ΔU:", r.DeltaLambdaT.ToString("F4"));
+                    AddRow(table, "Loft Hatch Fraction Delta U:", r.DelatLoftFraction.ToString("F4"));
+                    AddRow(table, "Loft Hatch Thickness Delta U:", r.DelatLoftThickness.ToString("F4"));
+                    AddRow(table, "Sheet Profile Delta U:", r.DeltaLambdaSheet.ToString("F4"));
+                    AddRow(table, "Air Gap Delta U:", r.AirDeltaU.ToString("F4"));
+                    AddRow(table, "Spacer Delta U:", r.DeltaSpacer.ToString("F4"));
+                    AddRow(table, "Brackets Delta U:", r.DeltaLambdaB.ToString("F4"));
+                    AddRow(table, "Inverted Roof Delta U:", r.DeltaInverted.ToString("F4"));
+                    AddRow(table, "Fixings Delta U:", r.DeltaLambdaF.ToString("F4"));
+                    AddRow(table, "Tiles Delta U:", r.DeltaLambdaT.ToString("F4"));
                     AddRow(table, "Steel Beam Factor:", r.DeltaBeam.ToString("F4"));
                     break;
                 case UFloor f:
@@ -163,8 +163,8 @@ namespace UValueCalculator.Report
                     AddRow(table, "Uf (W/m²K):", f.Uf.ToString("F4"));
                     AddRow(table, "Ug (W/m²K):", f.Ug.ToString("F4"));
                     AddRow(table, "Ux (W/m²K):", f.Ux.ToString("F4"));
-                    AddRow(table, "Edge Insulation ΔU:", f.EdgeOverall.ToString("F4"));
-                    AddRow(table, "Fixings ΔU:", f.DeltaUFixing.ToString("F4"));
+                    AddRow(table, "Edge Insulation Delta U:", f.EdgeOverall.ToString("F4"));
+                    AddRow(table, "Fixings Delta U:", f.DeltaUFixing.ToString("F4"));
                     break;
                 case Basement b:
                     AddRow(table, "Basement Type:", b.BasementType.ToString());
@@ -199,7 +199,7 @@ namespace UValueCalculator.Report
             AddRow(table, "Glazing:", window.GlazingType);
             AddRow(table, "Glazing U (W/m²K):", window.GetCenterPaneUValue().ToString("F3"));
             AddRow(table, "Frame U (W/m²K):", frameU.ToString("F3"));
-            AddRow(table, "Linear Transmittance ψ (W/mK):", window.GetLinearThermalTransmittance().ToString("F3"));
+            AddRow(table, "Linear Transmittance Psi (W/mK):", window.GetLinearThermalTransmittance().ToString("F3"));
             doc.Add(table);
         }
 

@@ -39,6 +39,33 @@ namespace UValueCalculator.Tests
         }
 
         [Fact]
+        public void CorrectionChangesTheLayerResistanceAndUnheatedBasementFollowsAirChangesAndFloorHeight()
+        {
+            CurrentData.Instance.SelectedUinfo = null;
+            var basement = HeatedBasementWithFloorLayers();
+            double heated = basement.UValue;
+            double r = basement.TotalThermalResistance;
+            basement.UValueCorrection = true;
+            Assert.Equal(heated, basement.UValue, 10);
+            basement.UValueCorrectionDelta = -0.5;
+            Assert.Equal(heated + 1 / (r - 0.5) - 1 / r, basement.UValue, 10);
+            basement.UValueCorrection = false;
+
+            basement.BasementType = Basement.BasementTypes.Unheated;
+            double area = basement.FloorArea, w = basement.WeightedAverageResistance;
+            // The basement's own conductance: what stands in series with the floor path 1/(A/R).
+            double Total() => 1 / (1 / (basement.UValue * area) - w / area);
+            double unheated = Total();
+            basement.AirChangeRate = 0.3;
+            Assert.Equal(unheated, Total(), 6);
+            basement.AirChangeRate = 1.3;
+            Assert.Equal(unheated + 0.33 * 1.0 * area * 2, Total(), 6);
+            double ventilated = Total();
+            basement.FloorHeight = 2.5;
+            Assert.Equal(ventilated + (1 / w) * (2.5 - 0.001) * 40, Total(), 6);
+        }
+
+        [Fact]
         public void SkippedCalculationKeepsTheUValue()
         {
             CurrentData.Instance.SelectedUinfo = null;

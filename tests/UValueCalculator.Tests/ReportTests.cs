@@ -10,7 +10,7 @@ namespace UValueCalculator.Tests
         [Fact]
         public void InputReportOfTheSelectedWallNamesItsType()
         {
-            var wall = new UWall();
+            var wall = new UWall { AirDeltaU = 0.01 };
             CurrentData.Instance.SelectedUinfo = new UValueInfo { Name = "Wall 1", EntityType = UValueInfo.EntityTypes.Wall, Wall = wall };
             var path = PdfText.TempFile();
 
@@ -19,6 +19,7 @@ namespace UValueCalculator.Tests
             var text = PdfText.Read(path);
             Assert.Contains("WALL INPUT SPECIFICATION", text);
             Assert.Contains(wall.WallType.ToString(), text);
+            Assert.Contains("Air Gap Delta U:", text);
             File.Delete(path);
         }
 
@@ -41,6 +42,7 @@ namespace UValueCalculator.Tests
             Assert.Contains("BS EN ISO 6946", text);
             Assert.Contains("Mineral wool", text);
             Assert.Contains("Lambda", text);
+            Assert.Contains("Fixings Delta U:", text);
             Assert.Contains(wall.UValue.ToString("F4"), text);
             File.Delete(path);
         }
@@ -57,6 +59,7 @@ namespace UValueCalculator.Tests
             Assert.True(window.UValue > 1);
             Assert.Contains(window.UValue.ToString("F4"), text);
             Assert.Contains("WoodenFrame", text);
+            Assert.Contains("Linear Transmittance Psi", text);
             File.Delete(path);
         }
 

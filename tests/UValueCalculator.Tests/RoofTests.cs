@@ -1,0 +1,63 @@
+using System;
+using UValueCalculator.Classes;
+using Xunit;
+using static UValueCalculator.Tests.WallTests;
+
+namespace UValueCalculator.Tests
+{
+    public class RoofTests
+    {
+        private static URoof RoofWithInsulation(UElement insulation)
+        {
+            var roof = new URoof();
+            roof.Elements.Add(new UElement { Name = "Internal Surface Resistance", ThermalResistance = 0.10 });
+            roof.Elements.Add(new UElement { Name = "Plasterboard", Thickness = 12.5, ThermalConductivity = 0.25 });
+            roof.Elements.Add(insulation);
+            roof.Elements.Add(new UElement { Name = "External Surface Resistance", ThermalResistance = 0.04 });
+            return roof;
+        }
+
+        [Fact]
+        public void HatchTypeApexTaperAndSteelBeamWeightingDecideTheRoofUValue()
+        {
+            CurrentData.Instance.SelectedUinfo = null;
+            var loft = RoofWithInsulation(new UElement { Name = "Mineral wool", Thickness = 200, ThermalConductivity = 0.04 });
+            // The hatch type's setter sets the hatch insulation thickness with it.
+            SetInput(loft, "_LoftFraction", 0.01);
+            SetInput(loft, "_HatchType", "Insulated50mm");
+            SetInput(loft, "_RoofloftInsulationThickness", 50.0);
+            loft.CalculationUValue();
+            double hatch50 = loft.UValue;
+            SetInput(loft, "_HatchType", "Insulated100mm");
+            SetInput(loft, "_RoofloftInsulationThickness", 100.0);
+            loft.CalculationUValue();
+            Assert.Equal(hatch50 - 0.01 * (1.8 - 1.0) - (0.003 - 0.0013), loft.UValue, 6);
+
+            var tapered = RoofWithInsulation(new UElement { Name = "PIR board", Thickness = 100, ThermalConductivity = 0.022 });
+            SetInput(tapered, "_roofType", URoof.RoofTypes.FlatRoofTaperedInsulationLayer);
+            SetInput(tapered, "_hasTaperedInsulation", true);
+            SetInput(tapered, "_taperedAreaRectangular", 60.0);
+            SetInput(tapered, "_taperedAreaApex", 40.0);
+            SetInput(tapered, "_taperedThicknessRectangular", 50.0);
+            SetInput(tapered, "_taperedThicknessApex", 100.0);
+            tapered.CalculationUValue();
+            double rOthers = 0.14 + 0.0125 / 0.25;
+            double uRect = 1 / (rOthers + 0.125 / 0.022), uApex = 1 / (rOthers + 0.15 / 0.022);
+            Assert.Equal(Math.Round(0.6 * uRect + 0.4 * uApex + 0.008, 3), tapered.UValue, 6);
+
+            var beams = RoofWithInsulation(new UElement
+            {
+                Name = "Mineral wool", Thickness = 150, ThermalConductivity = 0.035,
+                IsBridged = true, BridgePortion = 0.1, BridgeResistance = 0.15 / 0.13
+            });
+            SetInput(beams, "_roofType", URoof.RoofTypes.FlatRoofInsulationBetweenSteelBeams);
+            SetInput(beams, "_BeamDepth", 150.0);
+            SetInput(beams, "_Beamspacing", 600.0);
+            beams.CalculationUValue();
+            Assert.InRange(beams.DeltaBeam, 0.01, 0.99);
+            double r = beams.DeltaBeam * beams.RUpper + (1 - beams.DeltaBeam) * beams.RLower;
+            Assert.Equal(r, beams.TotalThermalResistance, 6);
+            Assert.Equal(1 / r, beams.UValue, 6);
+        }
+    }
+}
