@@ -35,11 +35,12 @@ namespace UValueCalculator.Tests
 
             var tapered = RoofWithInsulation(new UElement { Name = "PIR board", Thickness = 100, ThermalConductivity = 0.022 });
             SetInput(tapered, "_roofType", URoof.RoofTypes.FlatRoofTaperedInsulationLayer);
-            SetInput(tapered, "_hasTaperedInsulation", true);
-            SetInput(tapered, "_taperedAreaRectangular", 60.0);
-            SetInput(tapered, "_taperedAreaApex", 40.0);
-            SetInput(tapered, "_taperedThicknessRectangular", 50.0);
-            SetInput(tapered, "_taperedThicknessApex", 100.0);
+            // The taper inputs have plain setters; RoofViewModel recalculates when they change.
+            tapered.HasTaperedInsulation = true;
+            tapered.TaperedAreaRectangular = 60;
+            tapered.TaperedAreaApex = 40;
+            tapered.TaperedThicknessRectangular = 50;
+            tapered.TaperedThicknessApex = 100;
             tapered.CalculationUValue();
             double rOthers = 0.14 + 0.0125 / 0.25;
             double uRect = 1 / (rOthers + 0.125 / 0.022), uApex = 1 / (rOthers + 0.15 / 0.022);
