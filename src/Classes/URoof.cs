@@ -1057,7 +1057,7 @@ namespace UValueCalculator.Classes
                     // =======================================================
                     // 3) Loft hatch correction
                     // =======================================================
-                    if (RoofloftInsulationThickness > 0)
+                    if (RoofloftInsulationThickness > 0 || LoftFraction > 0)
                     {
                         // Sets DelatLoftThickness from the hatch insulation thickness. Both it and
                         // DelatLoftFraction are added to the final U.
@@ -1499,7 +1499,7 @@ namespace UValueCalculator.Classes
         private void ApplyLoftHatchCorrection(double thickness)
         {
             // Matches on ranges of thickness. Anything above 101 mm, or a negative value, gives 0.
-            // The caller only passes values above 0, so the 0 arm is never reached from there.
+            // A thickness of 0 is an uninsulated hatch.
             double correction = thickness switch
             {
                 0 => 0.015,                    // Uninsulated

@@ -32,6 +32,10 @@ namespace UValueCalculator.Tests
             SetInput(loft, "_RoofloftInsulationThickness", 100.0);
             loft.CalculationUValue();
             Assert.Equal(hatch50 - 0.01 * (1.8 - 1.0) - (0.003 - 0.0013), loft.UValue, 6);
+            SetInput(loft, "_HatchType", "Uninsulated");
+            SetInput(loft, "_RoofloftInsulationThickness", 0.0);
+            loft.CalculationUValue();
+            Assert.Equal(hatch50 + 0.01 * (4.0 - 1.8) + (0.015 - 0.003), loft.UValue, 6);
 
             var tapered = RoofWithInsulation(new UElement { Name = "PIR board", Thickness = 100, ThermalConductivity = 0.022 });
             SetInput(tapered, "_roofType", URoof.RoofTypes.FlatRoofTaperedInsulationLayer);
