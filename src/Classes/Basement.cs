@@ -89,6 +89,7 @@ public class Basement : BaseCalculation, INotifyPropertyChanged
         {
             if (value == _groundType) return;
             _groundType = value;
+            OnPropertyChanged();
             OnPropertyChanged(nameof(LambdaGround));
             CalculationUValue();
         }
@@ -340,7 +341,6 @@ public class Basement : BaseCalculation, INotifyPropertyChanged
         var area = FloorArea;
         var depth = AveDepth;
         var bDash = area / (0.5 * peri);
-        double rsi = 0.04;
         var lambda = LambdaGround; // W/(m·K), typically 2.0 W/mK
         var areaFloor = area;
         var areaWall = peri * depth;
@@ -361,7 +361,7 @@ public class Basement : BaseCalculation, INotifyPropertyChanged
                 // applies.
                 if (zDash + 0.5 * depth < bDash)
                 {
-                    basementU_Floor = (2 * lambda / (Math.PI * bDash)) * Math.Log(1 + (Math.PI * bDash) / (zDash + 0.5 * depth)) - rsi;
+                    basementU_Floor = (2 * lambda / (Math.PI * bDash)) * Math.Log(1 + (Math.PI * bDash) / (zDash + 0.5 * depth));
                 }
                 else
                 {
@@ -479,9 +479,9 @@ public class Basement : BaseCalculation, INotifyPropertyChanged
 
         double volume = areaF * depth;
         double walls = equation1 * (depth * ePerm);                    // Uwa
-        // This term uses the conductance 1/WeightedAverageResistance, or 0.5 when there is none,
-        // multiplied by floor height times perimeter. Floor height is floored at 0.001.
-        double floors = floorArea * (Math.Max(0.001, FloorHeight) * ePerm);  // Uf
+        // The wall above ground: its U-value times floor height times perimeter. Floor height is
+        // floored at 0.001.
+        double floors = UValueWallAboveGround * (Math.Max(0.001, FloorHeight) * ePerm);  // h P Uw
         // Ventilation heat loss is 0.33·n·V. 100 m² × 2 m at n 0.3 gives 0.33 × 0.3 × 200 = 19.8.
         double vent = 0.33 * airChanges * volume;                      // 0.33 n V
 
@@ -564,6 +564,7 @@ public class Basement : BaseCalculation, INotifyPropertyChanged
         {
             if (value.Equals(_lambdaGround)) return;
             _lambdaGround = value;
+            CalculationUValue();
             OnPropertyChanged();
         }
     }

@@ -108,6 +108,7 @@ namespace UValueCalculator.Classes
                 try
                 {
                     _isCalculating = true;
+                    ErrorMessage = string.Empty;
 
                     // Every correction is zeroed before the work starts. Branches that return
                     // early, or that compute only some terms, then never pick up a value left over
@@ -227,9 +228,10 @@ namespace UValueCalculator.Classes
                     }
 
                     // Each term is read through its property getter, which rounds to 4 places. The
-                    // stored values may carry more precision than what is summed here.
+                    // stored values may carry more precision than what is summed here. DeltaRail is
+                    // the uncovered span fraction, not a U-value increment, so it is not summed.
                     double totalDeltaU = AirDeltaU + WallTilesDeltaU + WallBracketDeltaU +
-                                        FixingDeltaU + DeltaRail + DeltaStud +
+                                        FixingDeltaU + DeltaStud +
                                         SheetProfileDelta + SpaceDeltaUDeltaU +
                                         FormworkDeltaUV + RainScreedDeltaU +
                                         BracketDeltaU + WindPostDeltaU;
@@ -352,7 +354,7 @@ namespace UValueCalculator.Classes
                 if (Emissivity == EmissivityMode.Normal && Ventilation == VentilationType.SlightlyVentilated)
                 {
                     vf1 = 1.05;
-                    vf3 = 1.05;
+                    vf3 = 0.74;
                 }
                 else if (Emissivity == EmissivityMode.Low && Ventilation == VentilationType.SlightlyVentilated)
                 {
@@ -873,12 +875,12 @@ namespace UValueCalculator.Classes
             if (IsPlasticTie) return;
 
             if (WallTilesNumber <= 0 || WallTilesCrossSection <= 0 || WallTilesLambda <= 0 || Elements == null || Elements.Count <= WallTileLayer) return;
+            if (Elements[WallTileLayer].Thickness <= 0) return;
 
             double n_f = WallTilesNumber;
             double Af = WallTilesCrossSection / 1000000.0;
             double lambda_f = WallTilesLambda;
-            // The layer thickness is used as the divisor and is not checked. A zero-thickness
-            // layer gives infinity or NaN.
+            // The layer thickness is the divisor; a layer with no thickness was left out above.
             double thickness_i = Elements[WallTileLayer].Thickness / 1000.0;
             double a_f = 0.5;
             double lambda_i = Elements[WallTileLayer].ThermalConductivity;
@@ -2090,9 +2092,8 @@ namespace UValueCalculator.Classes
                     if (value)
                     {
                         FormworkPlastic = false;
-                        // Metal keeps a positive value already entered and sets 0.01 only when
-                        // nothing positive is set.
-                        if (FormworkDeltaU <= 0) FormworkDeltaU = 0.01;
+                        // As plastic forces its 0.08, metal sets its own 0.01.
+                        FormworkDeltaU = 0.01;
                         CalculateConnextor_DeltaU();
                         RequestCalculation();
                     }

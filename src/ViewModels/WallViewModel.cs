@@ -30,15 +30,19 @@ namespace UValueCalculator.ViewModels
             {
                 if (_wall != value)
                 {
+                    // The outgoing wall's handlers are detached, so only the wall shown drives
+                    // validation and recalculation.
+                    if (_wall != null)
+                    {
+                        _wall.PropertyChanged -= Wall_PropertyChanged;
+                        _wall.Elements.ListChanged -= Elements_ListChanged;
+                    }
                     _wall = value;
                     if (_wall != null)
                     {
-                        // Subscribe to wall property changes to trigger validation
-                        _wall.PropertyChanged += (s, e) => 
-                        {
-                            ValidateAll();
-                            OnPropertyChanged(nameof(Wall)); 
-                        };
+                        // Subscribe to wall property and layer changes, as the constructor does
+                        _wall.PropertyChanged += Wall_PropertyChanged;
+                        _wall.Elements.ListChanged += Elements_ListChanged;
                     }
                     OnPropertyChanged(nameof(Wall));
                     ValidateAll();
@@ -111,7 +115,7 @@ namespace UValueCalculator.ViewModels
             // Further changes inside that window restart the wait, so a remove followed by an
             // insert ends in a single calculation. Batch edits that switch off
             // RaiseListChangedEvents do not reach this handler.
-            _wall.Elements.ListChanged += (s, e) => _calculationDebouncer.Debounce(() => Calculate(null));
+            _wall.Elements.ListChanged += Elements_ListChanged;
 
             AddLayerCommand = new RelayCommand(AddLayer, null);
             CalculateCommand = new RelayCommand(Calculate, null);
@@ -1151,7 +1155,9 @@ namespace UValueCalculator.ViewModels
         private void ValidateAll()
         {
             // All errors are rebuilt from scratch on each pass, so removed problems disappear.
-            // ErrorsChanged is raised only for the keys added again in AddError.
+            // ErrorsChanged is raised for the keys added again in AddError, and at the end for
+            // the keys that no longer hold an error.
+            var previousKeys = _errors.Keys.ToList();
             _errors.Clear();
 
             // Wall Ties Validation
@@ -1239,6 +1245,7 @@ namespace UValueCalculator.ViewModels
                 AddError("Elements", "Wall must have at least one layer");
             }
 
+            foreach (var key in previousKeys.Where(k => !_errors.ContainsKey(k))) OnErrorsChanged(key);
             OnPropertyChanged(nameof(HasErrors));
             OnPropertyChanged(nameof(FlattenedErrors));
         }
@@ -1332,6 +1339,8 @@ namespace UValueCalculator.ViewModels
             // typing a number, recalculates once.
             _calculationDebouncer.Debounce(() => Calculate(null));
         }
+
+        private void Elements_ListChanged(object? sender, ListChangedEventArgs e) => _calculationDebouncer.Debounce(() => Calculate(null));
 
         private void UpdateGroupStates()
         {

@@ -27,19 +27,11 @@ namespace UValueCalculator.Views
         {
             InitializeComponent();
 
-            // Zapewnienie, że DataContext jest ustawiony, jeśli nie został ustawiony w XAML
-            if (DataContext == null)
-            {
-                // A parent that assigns DataContext after construction replaces this default,
-                // since the check runs only once, before the view is placed in any tree.
-                DataContext = new WallViewModel(null);
-            }
-
             // Opcjonalne: Jeśli ViewModel jest tworzony asynchronicznie lub wymaga przypisania po inicjalizacji
             this.Loaded += (s, e) =>
             {
-                // DataContext is inherited, so it can be cleared after construction; this restores
-                // a default view model at load time if it is null then.
+                // The view model comes from the parent, set or inherited; a default one is made
+                // only when none has arrived by load time.
                 if (this.DataContext == null)
                 {
                     this.DataContext = new WallViewModel(null);

@@ -24,19 +24,11 @@ namespace UValueCalculator.Views
         {
             InitializeComponent();
 
-            // Zapewnienie, że DataContext jest ustawiony, jeśli nie został ustawiony w XAML
-            if (DataContext == null)
-            {
-                // The view model is built with null; a parent assigning DataContext afterwards
-                // replaces this default.
-                DataContext = new WindowViewModel(null);
-            }
-
             // Opcjonalne: Jeśli ViewModel jest tworzony asynchronicznie lub wymaga przypisania po inicjalizacji
             this.Loaded += (s, e) =>
             {
-                // DataContext is inherited and can be cleared after construction; a fresh view
-                // model is assigned at load time only when it is null then.
+                // The view model comes from the parent, set or inherited; a default one is made
+                // only when none has arrived by load time.
                 if (this.DataContext == null)
                 {
                     this.DataContext = new WindowViewModel(null);

@@ -1,5 +1,6 @@
 using System.Linq;
 using UValueCalculator.Classes;
+using UValueCalculator.Classes.BasElemenets;
 using UValueCalculator.ViewModels;
 using Xunit;
 
@@ -36,6 +37,19 @@ namespace UValueCalculator.Tests
             double zDash = 1.5 * r + 0.3;
             Assert.True(zDash + 0.5 * 2 >= bDash);
             Assert.Equal(1.5 / (0.457 * bDash + zDash + 0.5 * 2), basement.UValue, 6);
+
+            // A wide floor takes the logarithmic form, a U-value with no surface resistance taken off.
+            basement.FloorArea = 400;
+            basement.ExposedPerimeter = 20;
+            bDash = 400 / (0.5 * 20);
+            Assert.True(zDash + 0.5 * 2 < bDash);
+            Assert.Equal(2 * 1.5 / (System.Math.PI * bDash) * System.Math.Log(1 + System.Math.PI * bDash / (zDash + 0.5 * 2)), basement.UValue, 6);
+
+            // A user-defined ground takes its own conductivity at once.
+            basement.GroundType = "User Defined";
+            basement.LambdaGround = 1.0;
+            zDash = 1.0 * r + 0.3;
+            Assert.Equal(2 * 1.0 / (System.Math.PI * bDash) * System.Math.Log(1 + System.Math.PI * bDash / (zDash + 0.5 * 2)), basement.UValue, 6);
         }
 
         [Fact]
@@ -62,7 +76,10 @@ namespace UValueCalculator.Tests
             Assert.Equal(unheated + 0.33 * 1.0 * area * 2, Total(), 6);
             double ventilated = Total();
             basement.FloorHeight = 2.5;
-            Assert.Equal(ventilated + (1 / w) * (2.5 - 0.001) * 40, Total(), 6);
+            Assert.Equal(ventilated + 0.5 * (2.5 - 0.001) * 40, Total(), 6);
+            double aboveGround = Total();
+            basement.UValueWallAboveGround = 0.3;
+            Assert.Equal(aboveGround - 0.2 * 2.5 * 40, Total(), 6);
         }
 
         [Fact]
@@ -138,6 +155,19 @@ namespace UValueCalculator.Tests
             Assert.Contains("Chipboard flooring", names);
             Assert.DoesNotContain("screed", names);
             Assert.Equal("External Surface Resistance", names.Last());
+        }
+
+        [Fact]
+        public void LayersWithoutDefaultsAreKeptWhenTheBasementLayersAreManaged()
+        {
+            var basement = HeatedBasementWithFloorLayers();
+            CurrentData.Instance.SelectedUinfo = new UValueInfo { EntityType = UValueInfo.EntityTypes.Basement, Basement = basement, Type = "Heated" };
+            var elements = new BElements();
+
+            elements.HandleBasementDefaults();
+            elements.ManageBasementElements();
+
+            Assert.Equal(new[] { "Internal Surface Resistance", "Screed", "PIR board", "External Surface Resistance" }, basement.Elements.Select(e => e.Name));
         }
 
         [Fact]

@@ -1,5 +1,7 @@
+using System.Linq;
 using System.Reflection;
 using UValueCalculator.Classes;
+using UValueCalculator.Classes.WallElements;
 using Xunit;
 
 namespace UValueCalculator.Tests
@@ -67,6 +69,48 @@ namespace UValueCalculator.Tests
             steelFrame.CalculationUValue();
             Assert.Equal(0.004, steelFrame.FixingDeltaU, 4);
             Assert.Equal(noFixings + 0.004, steelFrame.UValue, 6);
+        }
+
+        [Fact]
+        public void RailFractionAddsNothingAndASlightlyVentilatedCavityTakesTheVentilatedSurface()
+        {
+            CurrentData.Instance.SelectedUinfo = null;
+            var rails = BrickAndMineralWoolWall();
+            rails.CalculationUValue();
+            double plain = rails.UValue;
+            SetInput(rails, "_railWidth", 40.0);
+            SetInput(rails, "_railSpace", 1200.0);
+            rails.CalculationUValue();
+            Assert.Equal(0.9667, rails.DeltaRail, 4);
+            Assert.Equal(plain, rails.UValue, 6);
+
+            var vented = BrickAndMineralWoolWall();
+            SetInput(vented, "_emissivity", UWall.EmissivityMode.Normal);
+            SetInput(vented, "_ventilation", UWall.VentilationType.SlightlyVentilated);
+            vented.CalculationUValue();
+            Assert.Equal(0.74, vented.Elements[^1].ThermalResistance, 6);
+            Assert.Equal(1 / (0.13 + 0.1025 / 0.77 + 0.1 / 0.035 + 0.74), vented.UValue, 6);
+        }
+
+        [Fact]
+        public void DefaultLayersGiveTheSipWallBothPanelBoardsAndNameThePartialFillLayersByTheirData()
+        {
+            var info = new UValueInfo { EntityType = UValueInfo.EntityTypes.Wall, UseDefault = true, Type = "Structural Insulated Panels" };
+            CurrentData.Instance.SelectedUinfo = info;
+            var sip = new UWall();
+            new WallElements().ManageWallElements(sip);
+            Assert.Equal(3, sip.Elements.Count(e => e.Name.StartsWith("SIP - OSB")));
+            var names = sip.Elements.Select(e => e.Name).ToList();
+            Assert.Equal("SIP - OSB-", names[names.IndexOf("SIP - insulation") + 1]);
+
+            info.Type = "Masony Partial Cavity Fill";
+            var partial = new UWall();
+            new WallElements().ManageWallElements(partial);
+            CurrentData.Instance.SelectedUinfo = null;
+            var layers = partial.Elements.Where(e => !e.Name.Contains("Surface")).Skip(2).ToList();
+            Assert.Equal(new[] { "insulation", "Cavity Unventilated", "Brick Outer leaf" }, layers.Select(e => e.Name));
+            Assert.Equal(new[] { 0.04, 0.18, 0.77 }, layers.Select(e => e.ThermalConductivity));
+            Assert.Equal(800, layers[2].HeatFlow);
         }
     }
 }

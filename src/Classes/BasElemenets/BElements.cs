@@ -53,13 +53,15 @@ namespace UValueCalculator.Classes.BasElemenets
 
         public void ManageBasementElements()
         {
-            // Remove non-standard elements
+            // Remove non-standard elements; without defaults the user's layers stay, as ManageElement
+            // then adds nothing back.
             for (int i = Basement.Elements.Count - 1; i >= 0; i--)
             {
                 string name = Basement.Elements[i].Name;
                 // Only the two surface resistances survive, keeping their existing values. Every
                 // other layer is rebuilt from the configs below.
-                if (name != "External Surface Resistance" && name != "Internal Surface Resistance")
+                if (CurrentData.Instance.SelectedUinfo?.UseDefault == true &&
+                    name != "External Surface Resistance" && name != "Internal Surface Resistance")
                 {
                     Basement.Elements.RemoveAt(i);
                 }

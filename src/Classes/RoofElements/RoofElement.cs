@@ -135,7 +135,7 @@ namespace UValueCalculator.Classes.RoofElements
 
                 // Flat Roof Warm decks
                 new ElementConfig("Plasterboard Ceiling", new List<string> { "Flat Roof Warm decks" },
-                    () => Add_Element(false, "Plasterboard Ceiling", "", 15, 0.21, 0, 0, 700, 1000, 0.06, 0)),
+                    () => Add_Element(false, "Plasterboard Ceiling", "", 15, 0.21, 0, 0, 700, 1000, 0.071, 0)),
                 new ElementConfig("Air layer unventilated / joists", new List<string> { "Flat Roof Warm decks" },
                     () => Add_Element(true, "Air layer unventilated / joists", "", 100, 0.16, 0.130, 0.09, 1, 1000, 0.16, 0.769)),
                 new ElementConfig("OSB roof deck", new List<string> { "Flat Roof Warm decks" },
@@ -178,8 +178,8 @@ namespace UValueCalculator.Classes.RoofElements
                     () => Add_Element(false, "SIP - OSB", "", 19, 0.13, 0, 0, 650, 1800, 0.146, 0)),
                 new ElementConfig("SIP - insulation with timber ", new List<string> { "Structural Insulated Panel" },
                     () => Add_Element(true, "SIP - insulation with timber ", "", 150, 0.025, 0.13, 0.02, 25, 1030, 6, 1.154)),
-                new ElementConfig("SIP - OSB", new List<string> { "Structural Insulated Panel" },
-                    () => Add_Element(false, "SIP - OSB", "", 19, 0.13, 0, 0, 650, 1700, 0.146, 0)),
+                new ElementConfig("SIP - OSB-", new List<string> { "Structural Insulated Panel" },
+                    () => Add_Element(false, "SIP - OSB-", "", 19, 0.13, 0, 0, 650, 1700, 0.146, 0)),
                 new ElementConfig("Air layer ventilated-s", new List<string> { "Structural Insulated Panel" },
                     () => Add_Element(false, "Air layer ventilated-s", "", 50, 0.10, 0, 0, 1, 1000, 0.000, 0)),
                 new ElementConfig("roof tiles", new List<string> { "Structural Insulated Panel" },
