@@ -320,12 +320,13 @@ namespace UValueCalculator.Classes
         /// <summary>
         /// Parallel-path lower bound: combines the unbridged and bridged paths by area-weighted
         /// conductance. A ThermalResistance or BridgeResistance of 0 gives an infinite term and
-        /// RLower becomes 0 rather than throwing.
+        /// RLower becomes 0 rather than throwing. A layer with no bridge portion has no bridged
+        /// path, so its lower bound is its own resistance.
         /// </summary>
         public void Calculate_rLower()
         {
             //(fF +fWB )/ rlower = fF / R + fWB / RCFw
-            RLower = 1 / (Facade / ThermalResistance + BridgePortion / BridgeResistance);
+            RLower = 1 / (Facade / ThermalResistance + (BridgePortion > 0 ? BridgePortion / BridgeResistance : 0));
         }
 
         private string _airOrientation = "Horizontal";

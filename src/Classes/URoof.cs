@@ -965,6 +965,7 @@ namespace UValueCalculator.Classes
                 try
                 {
                     _isCalculating = true;
+                    ErrorMessage = string.Empty;
 
                     // Reset or zero out intermediate deltas
                     DeltaInverted = 0;
@@ -1000,10 +1001,10 @@ namespace UValueCalculator.Classes
                     else if (RoofType == RoofTypes.PitchedRoofInsulatedSlopeFlatCeiling)
                     {
                         CalculatePitchedTotalResistance();
-                        // DeltaPitched holds 1/total, a U-value, so u here is the total resistance
-                        // along the cos-reduced path rather than a U-value. That u is then passed
-                        // on to the loft hatch step.
-                        u = 1 / DeltaPitched;
+                        // DeltaPitched holds 1/total, the U-value along the cos-reduced path, and
+                        // goes on to the loft hatch step. With no pitch or space-layer count it is
+                        // not set, and u stays the plain 1/R.
+                        if (DeltaPitched > 0) u = DeltaPitched;
                     }
                     else if (RoofType == RoofTypes.FlatRoofTaperedInsulationLayer)
                     {
@@ -1011,8 +1012,9 @@ namespace UValueCalculator.Classes
                         CalculateFixingDeltaUF();
 
                         // The tapered result replaces UValue only when HasTaperedInsulation is set
-                        // and the result is positive. Otherwise the base UValue stays in place.
-                        double taperedU = CalculateTaperedUValue();
+                        // and the result is positive. Otherwise the base UValue stays in place, and
+                        // the tapered layer is not looked up.
+                        double taperedU = HasTaperedInsulation ? CalculateTaperedUValue() : 0;
                         if (taperedU > 0 && HasTaperedInsulation)
                         {
                             UValue = taperedU;

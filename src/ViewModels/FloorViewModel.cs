@@ -255,6 +255,8 @@ namespace UValueCalculator.ViewModels
                 case FloorTypes.InternalIntermediateFloor:
                     break;
             }
+            // The selected layer's fixing panel follows the type's fixing section.
+            OnPropertyChanged(nameof(IsFixingDetailsVisible));
         }
 
         public IEnumerable<FloorTypes> FloorTypesList => Enum.GetValues(typeof(FloorTypes)).Cast<FloorTypes>();
@@ -722,8 +724,8 @@ namespace UValueCalculator.ViewModels
                 BridgeWidth = material.BridgeWidth ?? 0.0,
                 Width = material.NonBridgeWidth ?? 0.0,
                 Height = material.NonBridgeHeight ?? 0.0,
-                IsAirLayer = material.ElementName.Contains("Air", StringComparison.OrdinalIgnoreCase) ||
-                             material.ElementType.Contains("Air", StringComparison.OrdinalIgnoreCase) ||
+                IsAirLayer = (material.ElementName != null && material.ElementName.Contains("Air", StringComparison.OrdinalIgnoreCase)) ||
+                             (material.ElementType != null && material.ElementType.Contains("Air", StringComparison.OrdinalIgnoreCase)) ||
                              (material.Description != null && material.Description.Contains("Air", StringComparison.OrdinalIgnoreCase))
             };
 
@@ -987,8 +989,9 @@ namespace UValueCalculator.ViewModels
             if (SelectedLayer == null || IsFixedLayer(SelectedLayer)) return false;
             int index = Floor.Elements.IndexOf(SelectedLayer);
             // Count - 2 keeps a layer from moving past the external layer at the end. With five
-            // layers, only 1 and 2 can move down.
-            return index < Floor.Elements.Count - 2;
+            // layers, only 1 and 2 can move down. A floor with no external layer, such as a slab
+            // on ground, lets the second-to-last layer move down too.
+            return index < Floor.Elements.Count - (IsFixedLayer(Floor.Elements[^1]) ? 2 : 1);
         }
 
         private void MoveLayerDown(object parameter)
@@ -1032,10 +1035,11 @@ namespace UValueCalculator.ViewModels
 
         /// <summary>
         /// Rebuilds all errors from scratch, so an error that is no longer true disappears.
-        /// ErrorsChanged is raised only for properties that currently have errors.
+        /// ErrorsChanged is raised for properties that have errors now or had them before.
         /// </summary>
         private void ValidateAll()
         {
+            var previousKeys = _errors.Keys.ToList();
             _errors.Clear();
             FlattenedErrors.Clear();
 
@@ -1098,7 +1102,7 @@ namespace UValueCalculator.ViewModels
                 }
             }
 
-            foreach (string prop in _errors.Keys) OnErrorsChanged(prop);
+            foreach (string prop in _errors.Keys.Union(previousKeys).ToList()) OnErrorsChanged(prop);
             OnPropertyChanged(nameof(HasErrors));
         }
 

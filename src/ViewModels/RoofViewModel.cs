@@ -35,7 +35,19 @@ namespace UValueCalculator.ViewModels
             {
                 if (_roof != value)
                 {
+                    // The handlers move from the outgoing roof to the new one, as the constructor
+                    // attached them.
+                    if (_roof != null)
+                    {
+                        _roof.PropertyChanged -= Roof_PropertyChanged;
+                        _roof.Elements.ListChanged -= Elements_ListChanged;
+                    }
                     _roof = value;
+                    if (_roof != null)
+                    {
+                        _roof.PropertyChanged += Roof_PropertyChanged;
+                        _roof.Elements.ListChanged += Elements_ListChanged;
+                    }
                     OnPropertyChanged();
                     UpdateVisibilityProperties();
                     ValidateAll();
@@ -91,8 +103,8 @@ namespace UValueCalculator.ViewModels
         }
 
         /// <summary>
-        /// Only IsBridged and IsAirLayer change the panels shown here. Other element edits reach
-        /// the calculation through the element list's ListChanged.
+        /// IsBridged, IsAirLayer, the name and the conductivity change the panels shown here. Other
+        /// element edits reach the calculation through the element list's ListChanged.
         /// </summary>
         private void SelectedElement_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -101,9 +113,13 @@ namespace UValueCalculator.ViewModels
                 OnPropertyChanged(nameof(SelectedElement));
                 OnPropertyChanged(nameof(IsBridgingDetailVisible));
             }
-            if (e.PropertyName == nameof(UElement.IsAirLayer))
+            if (e.PropertyName == nameof(UElement.IsAirLayer) || e.PropertyName == nameof(UElement.Name))
             {
                 OnPropertyChanged(nameof(IsAirGapDetailVisible));
+            }
+            if (e.PropertyName == nameof(UElement.Name) || e.PropertyName == nameof(UElement.ThermalConductivity))
+            {
+                OnPropertyChanged(nameof(IsFixingDetailVisible));
             }
         }
 
@@ -278,6 +294,8 @@ namespace UValueCalculator.ViewModels
             OnPropertyChanged(nameof(IsTileVisible));
             OnPropertyChanged(nameof(IsElementGridVisible));
             OnPropertyChanged(nameof(IsDetailsSectionVisible));
+            OnPropertyChanged(nameof(IsAirLayerVisible));
+            OnPropertyChanged(nameof(IsFixingDetailVisible));
         }
 
         private void ResetAllRoofProperties()
@@ -316,7 +334,7 @@ namespace UValueCalculator.ViewModels
                     // With useValidValues false, the fixing numbers stay 0 while the layer index
                     // is set. ValidateAll then reports the missing values to the user instead of
                     // calculating with invented ones.
-                    SetRoofFixingProperties(0, useValidValues ? 0.79 : 0, useValidValues ? 7.5 : 0, useValidValues ? 17 : 0, useValidValues ? 1 : 0);
+                    SetRoofFixingProperties(1, useValidValues ? 0.79 : 0, useValidValues ? 7.5 : 0, useValidValues ? 17 : 0, useValidValues ? 1 : 0);
                     break;
                 case URoof.RoofTypes.FlatRoofInverted:
                     // The inverted layer index is set even when not in test mode. So validation
@@ -788,6 +806,8 @@ namespace UValueCalculator.ViewModels
         /// </summary>
         private void ValidateAll()
         {
+            // Keys that held an error are raised again at the end, so a cleared error leaves the view.
+            var previousKeys = _errors.Keys.ToList();
             _errors.Clear();
             FlattenedErrors.Clear();
 
@@ -875,7 +895,7 @@ namespace UValueCalculator.ViewModels
                 if (Roof.RateRoofInverted <= 0) AddError(nameof(Roof.RateRoofInverted), "Inverted rate must be > 0");
             }
 
-            foreach (var property in _errors.Keys)
+            foreach (var property in _errors.Keys.Union(previousKeys).ToList())
                 OnErrorsChanged(property);
             OnPropertyChanged(nameof(HasErrors));
         }
@@ -957,75 +977,79 @@ namespace UValueCalculator.ViewModels
             DeleteLayerCommand = new RelayCommand(DeleteLayer, CanDeleteLayer);
 
             // Update visibility when roof type changes
-            _roof.PropertyChanged += (s, e) =>
-            {
-                bool needsRecalc = false;
-                if (e.PropertyName == nameof(URoof.RoofType))
-                {
-                    UpdateVisibilityProperties();
-                    
-                    var info = UValueCalculator.Classes.CurrentData.Instance?.SelectedUinfo;
-                    if (info != null)
-                    {
-                        info.Type = GetRoofTypeString(_roof.RoofType);
-                    }
-
-                    // On a type change the defaults are always rebuilt. In test mode
-                    // ApplyBreDefaults runs them a second time and then calculates directly.
-                    SetFrameSpecificDefaults(IsBreTestMode);
-                    if (IsBreTestMode) ApplyBreDefaults();
-                }
-                else if (e.PropertyName == nameof(URoof.SpacerDetailType) || 
-                         e.PropertyName == nameof(URoof.SpacerLambda) ||
-                         e.PropertyName == nameof(URoof.SpaceInsulationThickness) ||
-                         e.PropertyName == nameof(URoof.SpacerSeperation) ||
-                         e.PropertyName == nameof(URoof.SpacerInnerThickness) ||
-                         e.PropertyName == nameof(URoof.SpacerOuterThickness) ||
-                         e.PropertyName == nameof(URoof.AirLayer) ||
-                         e.PropertyName == nameof(URoof.AirLevel) ||
-                         e.PropertyName == nameof(URoof.HasTaperedInsulation) ||
-                         e.PropertyName == nameof(URoof.TaperedAreaRectangular) ||
-                         e.PropertyName == nameof(URoof.TaperedThicknessRectangular) ||
-                         e.PropertyName == nameof(URoof.TaperedAreaApex) ||
-                         e.PropertyName == nameof(URoof.TaperedThicknessApex) ||
-                         e.PropertyName == nameof(URoof.TaperedInsulationLayerIndex) ||
-                         e.PropertyName == nameof(URoof.InvertedLayerNum) ||
-                         e.PropertyName == nameof(URoof.FactorRoofInverted) ||
-                         e.PropertyName == nameof(URoof.RateRoofInverted) ||
-                         e.PropertyName == nameof(URoof.RoofNumFixing) ||
-                         e.PropertyName == nameof(URoof.RoofCrossSection) ||
-                         e.PropertyName == nameof(URoof.FixingLambdaF) ||
-                         e.PropertyName == nameof(URoof.RoofRecessedFixing) ||
-                         e.PropertyName == nameof(URoof.Fixing_Layer) ||
-                         e.PropertyName == nameof(URoof.BeamDepth) ||
-                         e.PropertyName == nameof(URoof.Beamspacing) ||
-                         e.PropertyName == nameof(URoof.Pitched) ||
-                         e.PropertyName == nameof(URoof.RoofSpacelayer) ||
-                         e.PropertyName == nameof(URoof.HatchType) ||
-                         e.PropertyName == nameof(URoof.LoftFraction) ||
-                         e.PropertyName == nameof(URoof.RoofloftInsulationThickness))
-                {
-                    needsRecalc = true;
-                }
-
-                if (needsRecalc)
-                {
-                    // The debouncer coalesces rapid edits, so one calculation runs about 300 ms
-                    // after the last change.
-                    _calculationDebouncer.Debounce(() => Calculate(null));
-                }
-
-                ValidateAll();
-            };
+            _roof.PropertyChanged += Roof_PropertyChanged;
 
             // Monitor element changes for real-time calculation
-            _roof.Elements.ListChanged += (s, e) => 
-            {
-                _calculationDebouncer.Debounce(() => Calculate(null));
-            };
+            _roof.Elements.ListChanged += Elements_ListChanged;
 
             UpdateVisibilityProperties();
             ValidateAll();
+        }
+
+        private void Roof_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+        {
+            bool needsRecalc = false;
+            if (e.PropertyName == nameof(URoof.RoofType))
+            {
+                UpdateVisibilityProperties();
+                
+                var info = UValueCalculator.Classes.CurrentData.Instance?.SelectedUinfo;
+                if (info != null)
+                {
+                    info.Type = GetRoofTypeString(_roof.RoofType);
+                }
+
+                // On a type change the defaults are always rebuilt. In test mode
+                // ApplyBreDefaults runs them a second time and then calculates directly.
+                SetFrameSpecificDefaults(IsBreTestMode);
+                if (IsBreTestMode) ApplyBreDefaults();
+            }
+            else if (e.PropertyName == nameof(URoof.SpacerDetailType) || 
+                     e.PropertyName == nameof(URoof.SpacerLambda) ||
+                     e.PropertyName == nameof(URoof.SpaceInsulationThickness) ||
+                     e.PropertyName == nameof(URoof.SpacerSeperation) ||
+                     e.PropertyName == nameof(URoof.SpacerInnerThickness) ||
+                     e.PropertyName == nameof(URoof.SpacerOuterThickness) ||
+                     e.PropertyName == nameof(URoof.AirLayer) ||
+                     e.PropertyName == nameof(URoof.AirLevel) ||
+                     e.PropertyName == nameof(URoof.HasTaperedInsulation) ||
+                     e.PropertyName == nameof(URoof.TaperedAreaRectangular) ||
+                     e.PropertyName == nameof(URoof.TaperedThicknessRectangular) ||
+                     e.PropertyName == nameof(URoof.TaperedAreaApex) ||
+                     e.PropertyName == nameof(URoof.TaperedThicknessApex) ||
+                     e.PropertyName == nameof(URoof.TaperedInsulationLayerIndex) ||
+                     e.PropertyName == nameof(URoof.InvertedLayerNum) ||
+                     e.PropertyName == nameof(URoof.FactorRoofInverted) ||
+                     e.PropertyName == nameof(URoof.RateRoofInverted) ||
+                     e.PropertyName == nameof(URoof.RoofNumFixing) ||
+                     e.PropertyName == nameof(URoof.RoofCrossSection) ||
+                     e.PropertyName == nameof(URoof.FixingLambdaF) ||
+                     e.PropertyName == nameof(URoof.RoofRecessedFixing) ||
+                     e.PropertyName == nameof(URoof.Fixing_Layer) ||
+                     e.PropertyName == nameof(URoof.BeamDepth) ||
+                     e.PropertyName == nameof(URoof.Beamspacing) ||
+                     e.PropertyName == nameof(URoof.Pitched) ||
+                     e.PropertyName == nameof(URoof.RoofSpacelayer) ||
+                     e.PropertyName == nameof(URoof.HatchType) ||
+                     e.PropertyName == nameof(URoof.LoftFraction) ||
+                     e.PropertyName == nameof(URoof.RoofloftInsulationThickness))
+            {
+                needsRecalc = true;
+            }
+
+            if (needsRecalc)
+            {
+                // The debouncer coalesces rapid edits, so one calculation runs about 300 ms
+                // after the last change.
+                _calculationDebouncer.Debounce(() => Calculate(null));
+            }
+
+            ValidateAll();
+        }
+
+        private void Elements_ListChanged(object? sender, ListChangedEventArgs e)
+        {
+            _calculationDebouncer.Debounce(() => Calculate(null));
         }
 
         private void ManageRoofElements()

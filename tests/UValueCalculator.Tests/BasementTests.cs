@@ -112,6 +112,10 @@ namespace UValueCalculator.Tests
             Assert.Equal(0.1 / 0.035, layer.ThermalResistance, 6);
             Assert.Equal("External Surface Resistance", basement.Elements.Last().Name);
             Assert.True(basement.UValue < before);
+
+            vm.AddLayerFromMaterial(new MaterialElement { ElementName = null, ElementType = null, Description = "Cork board", Conductivity = 0.04, Thickness = 50 });
+
+            Assert.Equal("Cork board", basement.Elements[basement.Elements.Count - 2].Name);
         }
 
         [Fact]

@@ -44,6 +44,16 @@ namespace UValueCalculator.Tests
         }
 
         [Fact]
+        public void UnbridgedLayerHasItsOwnResistanceAsLowerBound()
+        {
+            var layer = new UElement { Thickness = 100, ThermalConductivity = 0.04 };
+
+            layer.Calculate_rLower();
+
+            Assert.Equal(2.5, layer.RLower, 6);
+        }
+
+        [Fact]
         public void SurfaceBeyondAWellVentilatedCavityTakesTheInternalSurfaceResistance()
         {
             CurrentData.Instance.SelectedUinfo = null;

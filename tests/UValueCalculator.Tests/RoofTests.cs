@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using UValueCalculator.Classes;
+using UValueCalculator.Classes.RoofElements;
 using Xunit;
 using static UValueCalculator.Tests.WallTests;
 
@@ -63,6 +65,44 @@ namespace UValueCalculator.Tests
             double r = beams.DeltaBeam * beams.RUpper + (1 - beams.DeltaBeam) * beams.RLower;
             Assert.Equal(r, beams.TotalThermalResistance, 6);
             Assert.Equal(1 / r, beams.UValue, 6);
+        }
+
+        [Fact]
+        public void PitchedCeilingHandsItsUValueToTheHatchAndAnUnusedTaperIsNotLookedUp()
+        {
+            CurrentData.Instance.SelectedUinfo = null;
+            var pitched = RoofWithInsulation(new UElement { Name = "Mineral wool", Thickness = 200, ThermalConductivity = 0.04 });
+            SetInput(pitched, "_roofType", URoof.RoofTypes.PitchedRoofInsulatedSlopeFlatCeiling);
+            SetInput(pitched, "_LoftFraction", 0.01);
+            SetInput(pitched, "_HatchType", "Insulated50mm");
+            SetInput(pitched, "_RoofloftInsulationThickness", 50.0);
+            pitched.CalculationUValue();
+            double u = 1 / (0.14 + 0.0125 / 0.25 + 0.2 / 0.04);
+            Assert.Equal(u + Math.Round(0.01 * (1.8 - u), 4) + 0.003, pitched.UValue, 6);
+            SetInput(pitched, "_Pitched", 30.0);
+            SetInput(pitched, "_RSpacelayer", 2.0);
+            pitched.CalculationUValue();
+            Assert.Equal(0.01 * (1.8 - pitched.DeltaPitched), pitched.DelatLoftFraction, 4);
+
+            var flat = RoofWithInsulation(new UElement { Name = "PIR board", Thickness = 100, ThermalConductivity = 0.022 });
+            SetInput(flat, "_roofType", URoof.RoofTypes.FlatRoofTaperedInsulationLayer);
+            flat.TaperedInsulationLayerIndex = 9;
+            flat.CalculationUValue();
+            Assert.Equal("", flat.ErrorMessage);
+            Assert.Equal(1 / (0.14 + 0.0125 / 0.25 + 0.1 / 0.022), flat.UValue, 6);
+        }
+
+        [Fact]
+        public void SipRoofDefaultsHoldBothPanelBoards()
+        {
+            CurrentData.Instance.SelectedUinfo = new UValueInfo { EntityType = UValueInfo.EntityTypes.Roof, UseDefault = true, Type = "Structural Insulated Panel" };
+            var roof = new URoof();
+
+            new RoofElement().ManageRoofElements(roof);
+            CurrentData.Instance.SelectedUinfo = null;
+
+            var names = roof.Elements.Select(e => e.Name).ToList();
+            Assert.Equal("SIP - OSB-", names[names.IndexOf("SIP - insulation with timber ") + 1]);
         }
     }
 }
