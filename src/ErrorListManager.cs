@@ -51,18 +51,22 @@ public class ErrorListManager
             // Podświetlenie kontrolki na czerwono
             control.BackColor = Color.LightPink;
 
-            // Usunięcie podświetlenia po wejściu do kontrolki
-            control.Enter += (s, e) =>
-            {
-                control.BackColor = SystemColors.Window; // Przywracamy domyślny kolor
-            };
+            // Usunięcie podświetlenia po wejściu do kontrolki; the handler is detached again in
+            // RemoveError, so a control never holds more than one.
+            control.Enter += Control_Enter;
         }
+    }
+
+    private void Control_Enter(object sender, System.EventArgs e)
+    {
+        ((Control)sender).BackColor = SystemColors.Window; // Przywracamy domyślny kolor
     }
 
     public void RemoveError(Control control)
     {
         if (_errors.Remove(control))
         {
+            control.Enter -= Control_Enter;
             _errorProvider.SetError(control, string.Empty);
             control.BackColor = SystemColors.Window; // Przywracamy domyślny kolor
             UpdateErrorList();

@@ -236,6 +236,7 @@ public partial class MainWindow : Window
                     prop.SetValue(dc, isChecked);
             }
         }
+        UpdateStatusBar(LvUValues.SelectedItem as UValueInfo);
     }
 
     // --- Selection & Navigation ---
@@ -652,6 +653,7 @@ public partial class MainWindow : Window
 
         if (dlg.ShowDialog() == true)
         {
+            string previousFileName = CurrentData.Instance.Uproj.FileName;
             try
             {
                 var options = new JsonSerializerOptions
@@ -661,7 +663,8 @@ public partial class MainWindow : Window
                     NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals
                 };
 
-                // FileName is set before serializing so the stored project records its own path.
+                // FileName is set before serializing so the stored project records its own path;
+                // a failed write puts the previous name back.
                 CurrentData.Instance.Uproj.FileName = dlg.FileName;
                 // Serialize the project
                 var json = System.Text.Json.JsonSerializer.Serialize(CurrentData.Instance.Uproj, options);
@@ -675,6 +678,7 @@ public partial class MainWindow : Window
             }
             catch (Exception ex)
             {
+                CurrentData.Instance.Uproj.FileName = previousFileName;
                 ShowNotification($"Error saving file: {ex.Message}", true);
             }
         }

@@ -98,7 +98,7 @@ public class PdfElementInputReportGenerator
     private void AddBasementSections(Document document, Basement basement)
     {
         // General Information
-        AddGeneralInfo(document, basement.BasementType.ToString());
+        AddGeneralInfo(document, "Basement");
         
         // Basement Dimensions
         AddBasementDimensions(document, basement);
@@ -193,7 +193,7 @@ public class PdfElementInputReportGenerator
 
     private void AddFloorSections(Document document, UFloor floor)
     {
-        AddGeneralInfoFloor(document, floor.FloorType.ToString());
+        AddGeneralInfoFloor(document, "Floor");
         AddFloorDimensions(document, floor);
         AddFloorThermalProperties(document, floor);
         
@@ -335,10 +335,10 @@ public class PdfElementInputReportGenerator
         AddSectionHeader(document, "DIMENSIONS");
         
         var table = CreatePropertyTable();
-        AddTableRowIfValue(table, "Exposed Perimeter (ft):", basement.ExposedPerimeter);
-        AddTableRowIfValue(table, "Floor Area (sq ft):", basement.FloorArea);
-        AddTableRowIfValue(table, "Wall Thickness (in):", basement.WallThickness);
-        AddTableRowIfValue(table, "Average Depth (ft):", basement.AveDepth);
+        AddTableRowIfValue(table, "Exposed Perimeter (m):", basement.ExposedPerimeter);
+        AddTableRowIfValue(table, "Floor Area (m²):", basement.FloorArea);
+        AddTableRowIfValue(table, "Wall Thickness (mm):", basement.WallThickness);
+        AddTableRowIfValue(table, "Average Depth (m):", basement.AveDepth);
         
         document.Add(table);
     }
@@ -348,9 +348,9 @@ public class PdfElementInputReportGenerator
         AddSectionHeader(document, "DIMENSIONS");
         
         var table = CreatePropertyTable();
-        AddTableRowIfValue(table, "Exposed Perimeter (ft):", floor.ExposedPerimeter);
-        AddTableRowIfValue(table, "Floor Area (sq ft):", floor.FloorArea);
-        AddTableRowIfValue(table, "Wall Thickness (in):", floor.WallThickness);
+        AddTableRowIfValue(table, "Exposed Perimeter (m):", floor.ExposedPerimeter);
+        AddTableRowIfValue(table, "Floor Area (m²):", floor.FloorArea);
+        AddTableRowIfValue(table, "Wall Thickness (mm):", floor.WallThickness);
         
         document.Add(table);
     }
@@ -486,7 +486,7 @@ public class PdfElementInputReportGenerator
     /// </summary>
     private void AddWallSections(Document document, UWall wall)
     {
-        AddGeneralInfoWall(document, wall.WallType.ToString());
+        AddGeneralInfoWall(document, "Wall");
         AddWallCommonProperties(document, wall);
         
         // Type-specific sections
@@ -639,7 +639,7 @@ public class PdfElementInputReportGenerator
 
     private void AddRoofSections(Document document, URoof roof)
     {
-        AddGeneralInfoRoof(document, roof.RoofType.ToString());
+        AddGeneralInfoRoof(document, "Roof");
         AddRoofCommonProperties(document, roof);
         
         // Type-specific sections
@@ -968,7 +968,7 @@ private void AddGeneralInfoWindow(Document document, string elementType)
 /// </summary>
 private void AddWindowSections(iTextSharp.text.Document document, UWindow window)
 {
-    AddGeneralInfoWindow(document, window.FrameType.ToString());
+    AddGeneralInfoWindow(document, "Window");
     AddWindowCommonProperties(document, window);
     
     // Frame type specific sections

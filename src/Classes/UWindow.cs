@@ -838,6 +838,8 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
         {
             if (value.Equals(_plasticSource)) return;
             _plasticSource = value;
+            // A type chosen before the source takes its value now.
+            GetPlasticFrameUValue();
             OnPropertyChanged();
             if (CurrentData.Instance.SelectedUinfo?.DoCalcNow ?? false) CalculationUValue();
         }
@@ -1866,8 +1868,8 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
                 }
                 break;
             case FrameTypes.SteelFrame:
-                double steelLeftArea = (Steel_Developer_LSide_Inner / 1000.0 + Steel_Developer_LSide_Outer / 1000.0) * h;
-                double steelRightArea = (Steel_Developer_RSide_Inner / 1000.0 + Steel_Developer_RSide_Outer / 1000.0) * h;
+                double steelLeftArea = (Steel_Developer_LSide_Inner + Steel_Developer_LSide_Outer) / 2000.0 * h;
+                double steelRightArea = (Steel_Developer_RSide_Inner + Steel_Developer_RSide_Outer) / 2000.0 * h;
                 frameArea += steelLeftArea + steelRightArea;
                 if (IncludeDivider)
                 {
@@ -1974,10 +1976,10 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
             double totalFrameArea = totalArea - totalGlazedArea;
             
             // Calculate linear lengths
-            double dividerLength = DividerLeftSide/1000.0;  // Left from divider
-            // Both halves use DividerLeftSide, so the top and bottom members are split evenly on
-            // the two sides of the divider.
-            double dividerRight = DividerLeftSide/1000.0;  // Right from divider
+            double dividerLength = (DividerLeftSide > 0 ? DividerLeftSide : WindowWidth / 2) / 1000.0;  // Left from divider
+            // Both halves use DividerLeftSide, or half the width without one, so the top and
+            // bottom members are split evenly on the two sides.
+            double dividerRight = dividerLength;  // Right from divider
             
             // Area of the vertical frame members = height × (leftFrameWidth + rightFrameWidth + dividerWidth)
             double frameAreaVertical = totalHeight * (leftFrameWidth + rightFrameWidth + dividerWidth);
@@ -2032,8 +2034,8 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     }
 
     /// <summary>
-    ///     Calculates the aluminium frame value from the developed inner and outer dimensions
-    ///     over the window height
+    ///     Calculates the aluminium frame U-value from the projected and the developed inner and
+    ///     outer dimensions (BS EN ISO 10077-1, metal frame without thermal break)
     /// </summary>
     /// <param name="projectedWidthMm">Projected width of the aluminium element in mm</param>
     /// <param name="developedInnerMm">Internal developed width dimension in mm</param>
@@ -2045,21 +2047,18 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
                                     double developedOuterMm,
                                     double thermalBreakWidthMm)
     {
-        // The result scales with WindowHeight at call time. Values stored earlier are not
-        // recomputed here when the height changes.
-        double h = WindowHeight / 1000.0; // convert mm → m
+        // The member runs the window height on every side, so the height cancels from the area
+        // ratios and the value does not depend on it.
+        double aProjected = projectedWidthMm / 1000.0; // projected width (m)
 
         // Extract metric values
         double aInner  = developedInnerMm / 1000.0;   // residual exposed inner material (m)
         double aOuter = developedOuterMm / 1000.0;   // residual exposed outer material (m)
 
-        // Compute areas
-        double AinnerArea   = aInner  * h;                     // Ainner (m²)
-        double AouterArea  = aOuter * h;                     // Aouter (m²)
-
-        // Example: h 1.2 m, inner 100 mm and outer 80 mm give 0.12 / 0.13 + 0.096 / 0.04 ≈ 0.923 +
-        // 2.4 = 3.323.
-        double AframeValue = (AinnerArea / 0.13) + (AouterArea / 0.04);
+        // Uf = 1 / (Rsi·Af/Ad,i + Rse·Af/Ad,e). Example: projected 50 mm, inner 100 mm and outer
+        // 80 mm give 1 / (0.13 × 0.5 + 0.04 × 0.625) = 1 / 0.09 ≈ 11.111. A member with no
+        // projected width, such as a divider not yet entered, gives 0.
+        double AframeValue = aProjected > 0 ? 1 / (0.13 * aProjected / aInner + 0.04 * aProjected / aOuter) : 0;
 
         double roundedU = Math.Round(AframeValue, 3);
 
@@ -2197,12 +2196,10 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
             // sides, no divider, Ug 1.4, Uf 1.74, ψ 0.06. That gives Ag 0.9116, Af 0.2884 and l
             // 3.84, so (1.27624 + 0.501816 + 0.2304) / 1.2 ≈ 1.674.
             uValue = (lSuValue * aggT + at * uValue + psiTotal * l) / agTotal;
-            // UValue is assigned twice. When the horizontal factor applies, the stored previous
-            // value is therefore the uncorrected result of this same run.
-            UValue =  uValue;
+            // UValue is assigned once, so the stored previous value is the last run's result.
             // The correction tests only Orientation == "Horizontal". For example, 1.674 becomes
             // 1.841.
-            UValue = ApplyOrientationCorrection(UValue);
+            UValue = ApplyOrientationCorrection(uValue);
 
             if (CurrentData.Instance.SelectedUinfo == null) return;
             OnPropertyChanged(nameof(UValue));

@@ -28,7 +28,10 @@ namespace UValueCalculator.ViewModels
             {
                 if (_uWindow != value)
                 {
+                    // The change handler moves from the outgoing window to the new one.
+                    if (_uWindow != null) _uWindow.PropertyChanged -= UWindow_PropertyChanged;
                     _uWindow = value;
+                    if (_uWindow != null) _uWindow.PropertyChanged += UWindow_PropertyChanged;
                     OnPropertyChanged(nameof(UWindow));
                     ValidateAll();
                 }
@@ -138,8 +141,8 @@ namespace UValueCalculator.ViewModels
 
         public WindowViewModel(UWindow? window = null)
         {
-            // Assigning through the property runs ValidateAll once; the explicit call below
-            // repeats it after the command exists.
+            // Assigning through the property subscribes to the window's changes and runs
+            // ValidateAll once; the explicit call below repeats it after the command exists.
             UWindow = window ?? new UWindow();
 
             var info = CurrentData.Instance?.SelectedUinfo;
@@ -151,67 +154,70 @@ namespace UValueCalculator.ViewModels
             CalculateCommand = new RelayCommand(Calculate);
 
             ValidateAll();
+        }
 
-            // Subscribe to UWindow changes to trigger validation
-            UWindow.PropertyChanged += (s, e) =>
+        /// <summary>
+        /// Subscribed to the window's changes by the UWindow setter, to trigger validation and
+        /// recalculation.
+        /// </summary>
+        private void UWindow_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+        {
+            // Result and error notifications are ignored, otherwise validation and
+            // recalculation would raise them again and loop.
+            if (e.PropertyName == nameof(UWindow.HasErrors) ||
+                e.PropertyName == nameof(UWindow.FlattenedErrors) ||
+                e.PropertyName == nameof(UWindow.AllErrors) ||
+                e.PropertyName == nameof(UWindow.UValue) ||
+                e.PropertyName == nameof(UWindow.UValueRounded))
             {
-                // Result and error notifications are ignored, otherwise validation and
-                // recalculation would raise them again and loop.
-                if (e.PropertyName == nameof(UWindow.HasErrors) ||
-                    e.PropertyName == nameof(UWindow.FlattenedErrors) ||
-                    e.PropertyName == nameof(UWindow.AllErrors) ||
-                    e.PropertyName == nameof(UWindow.UValue) ||
-                    e.PropertyName == nameof(UWindow.UValueRounded))
+                return;
+            }
+            if (e.PropertyName == nameof(UWindow.Wood_SpacerType))
+            {
+                UWindow.UpdateWoodLinearValue();
+            }
+            if (e.PropertyName == nameof(UWindow.Plastic_SpacerType))
+            {
+                UWindow.UpdatePlasticLinearValue();
+            }
+            if (e.PropertyName == nameof(UWindow.Aluminium_SpacerType))
+            {
+                UWindow.UpdateAluminiumLinearValue();
+            }
+            if (e.PropertyName == nameof(UWindow.Steel_SpacerType))
+            {
+                UWindow.UpdateSteelLinearValue();
+            }
+            // A glazing change can alter the linear value of every frame type, so all four are
+            // refreshed, not only the active one.
+            if (e.PropertyName == nameof(UWindow.GlazingType))
+            {
+                UWindow.UpdateWoodLinearValue();
+                UWindow.UpdatePlasticLinearValue();
+                UWindow.UpdateAluminiumLinearValue();
+                UWindow.UpdateSteelLinearValue();
+            }
+            // Matches any property whose name contains "Project" or "Developer"; renaming a
+            // dimension property changes whether it triggers a frame U-value refresh.
+            if (e.PropertyName.Contains("Project") || e.PropertyName.Contains("Developer"))
+            {
+                if (UWindow.FrameType == UWindow.FrameTypes.AluminiumFrame)
                 {
-                    return;
+                    UWindow.UpdateAluminiumFrameUValues();
                 }
-                if (e.PropertyName == nameof(UWindow.Wood_SpacerType))
+                if (UWindow.FrameType == UWindow.FrameTypes.SteelFrame)
                 {
-                    UWindow.UpdateWoodLinearValue();
-                }
-                if (e.PropertyName == nameof(UWindow.Plastic_SpacerType))
-                {
-                    UWindow.UpdatePlasticLinearValue();
-                }
-                if (e.PropertyName == nameof(UWindow.Aluminium_SpacerType))
-                {
-                    UWindow.UpdateAluminiumLinearValue();
-                }
-                if (e.PropertyName == nameof(UWindow.Steel_SpacerType))
-                {
-                    UWindow.UpdateSteelLinearValue();
-                }
-                // A glazing change can alter the linear value of every frame type, so all four are
-                // refreshed, not only the active one.
-                if (e.PropertyName == nameof(UWindow.GlazingType))
-                {
-                    UWindow.UpdateWoodLinearValue();
-                    UWindow.UpdatePlasticLinearValue();
-                    UWindow.UpdateAluminiumLinearValue();
-                    UWindow.UpdateSteelLinearValue();
-                }
-                // Matches any property whose name contains "Project" or "Developer"; renaming a
-                // dimension property changes whether it triggers a frame U-value refresh.
-                if (e.PropertyName.Contains("Project") || e.PropertyName.Contains("Developer"))
-                {
-                    if (UWindow.FrameType == UWindow.FrameTypes.AluminiumFrame)
-                    {
-                        UWindow.UpdateAluminiumFrameUValues();
-                    }
-                    if (UWindow.FrameType == UWindow.FrameTypes.SteelFrame)
-                    {
-                        UWindow.UpdateSteelFrameUValues();
-                    }
-
+                    UWindow.UpdateSteelFrameUValues();
                 }
 
-                ValidateAll();
-                // Rapid edits collapse into one calculation 300 ms after the last change.
-                _calculationDebouncer.Debounce(() => Calculate(null));
-                // Re-raised so bindings on nested UWindow paths re-read values the updates above
-                // may have changed.
-                OnPropertyChanged(nameof(UWindow));
-            };
+            }
+
+            ValidateAll();
+            // Rapid edits collapse into one calculation 300 ms after the last change.
+            _calculationDebouncer.Debounce(() => Calculate(null));
+            // Re-raised so bindings on nested UWindow paths re-read values the updates above
+            // may have changed.
+            OnPropertyChanged(nameof(UWindow));
         }
 
         public bool IsBreTestMode
@@ -350,8 +356,7 @@ namespace UValueCalculator.ViewModels
             {
                 _calculationDebouncer.Flush();
             }
-            // Any exception from the calculation is swallowed; the previous results remain on
-            // display.
+            // A calculation error is shown to the user and not rethrown, as for walls.
             try
             {
                 if (CurrentData.Instance.SelectedUinfo != null)
@@ -364,8 +369,9 @@ namespace UValueCalculator.ViewModels
                 UWindow.CalculationUValue();
                 OnPropertyChanged(nameof(UWindow)); // Notify view of updated result values
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Windows.MessageBox.Show($"Error calculating: {ex.Message}");
             }
             finally
             {

@@ -103,7 +103,10 @@ namespace UValueCalculator.Views
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Materials file could not be read: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
 
             return materialElements;
         }
@@ -123,12 +126,12 @@ namespace UValueCalculator.Views
         }
 
         /// <summary>
-        /// Parses with the current culture, so a decimal point may not parse on systems that use a
-        /// comma separator.
+        /// Parses with the invariant culture, as the file is written, whatever the system's
+        /// decimal separator.
         /// </summary>
         private static double? ParseNullableDouble(string value)
         {
-            if (double.TryParse(value, out double d)) return d;
+            if (double.TryParse(value, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double d)) return d;
             return null;
         }
 

@@ -81,9 +81,9 @@ namespace UValueCalculator.Views
                         item.BridgeWidth = ParseNullableDouble(parts, 10);
                         item.BridgeConductivity = ParseNullableDouble(parts, 11);
                         item.BridgeResistance = ParseNullableDouble(parts, 12);
-                        // Column 14 lies outside the 14-column minimum, so it can be absent; in
-                        // that case the value is null.
-                        item.SpecificHeatCapacity = parts.Length > 14 ? ParseNullableDouble(parts, 14) : null;
+                        // One column earlier than the name layout's 14; a row that stops short
+                        // gives null.
+                        item.SpecificHeatCapacity = parts.Length > 13 ? ParseNullableDouble(parts, 13) : null;
                     }
                     else
                     {
@@ -215,13 +215,14 @@ namespace UValueCalculator.Views
         private int TryParseInt(string s, int def = 0) => int.TryParse(s, out int v) ? v : def;
 
         /// <summary>
-        /// Unlike the format check above, this parses with the current culture.
+        /// Like the format check above, this parses with the invariant culture, as the file is
+        /// written.
         /// </summary>
         private double? ParseNullableDouble(string[] parts, int index)
         {
             if (index >= parts.Length) return null;
 
-            if (double.TryParse(parts[index], out double result)) return result;
+            if (double.TryParse(parts[index], NumberStyles.Any, CultureInfo.InvariantCulture, out double result)) return result;
             return null;
         }
     }

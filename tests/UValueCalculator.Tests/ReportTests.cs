@@ -24,6 +24,22 @@ namespace UValueCalculator.Tests
         }
 
         [Fact]
+        public void InputReportOfABasementLabelsItsDimensionsInMetres()
+        {
+            var basement = new Basement { ExposedPerimeter = 40, FloorArea = 100, WallThickness = 300, AveDepth = 2 };
+            CurrentData.Instance.SelectedUinfo = new UValueInfo { Name = "Basement 1", EntityType = UValueInfo.EntityTypes.Basement, Basement = basement };
+            var path = PdfText.TempFile();
+
+            new PdfElementInputReportGenerator().GenerateReport(UValueInfo.EntityTypes.Basement, path);
+
+            var text = PdfText.Read(path);
+            Assert.Contains("Basement Type:", text);
+            Assert.DoesNotContain("(ft)", text);
+            Assert.DoesNotContain("(in)", text);
+            File.Delete(path);
+        }
+
+        [Fact]
         public void CalculationReportOfAWallCarriesItsLayersAndUValue()
         {
             CurrentData.Instance.SelectedUinfo = null;

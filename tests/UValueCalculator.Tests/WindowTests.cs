@@ -1,3 +1,4 @@
+using System;
 using UValueCalculator.Classes;
 using Xunit;
 
@@ -37,6 +38,19 @@ namespace UValueCalculator.Tests
             double glazed = window.CalculateGlazedArea();
             double expected = (1.4 * glazed + 1.48 * (area - glazed) + 0.08 * window.CalculateGlazingPerimeter()) / area;
             Assert.Equal(expected, window.UValue, 6);
+            var (ag1, ag2, ag3, _, _) = window.CalculateFrameAreas();
+            Assert.Equal(area - glazed, ag1 + ag2 + ag3, 6);
+        }
+
+        [Fact]
+        public void PlasticSourceChosenAfterTheTypeTakesTheTypeValue()
+        {
+            CurrentData.Instance.SelectedUinfo = null;
+            var window = new UWindow { FrameType = UWindow.FrameTypes.PlasticFrame, PlasticType = "3 Hollow Chambers" };
+
+            window.PlasticSource = "Developer Data";
+
+            Assert.Equal(2.0, window.Plastic_UValue);
         }
 
         [Fact]
@@ -62,7 +76,11 @@ namespace UValueCalculator.Tests
 
             Assert.Equal(window.CalculateSteelFrameUValue(50, 60, 60), window.GetSteelFrameUValue(), 6);
             Assert.Equal(window.Aluminium_Frame_UValue, window.GetAluminiumFrameUValue(), 6);
-            Assert.True(window.GetAluminiumFrameUValue() > 0);
+            // Uf = 1 / (0.13 Af/Ad,i + 0.04 Af/Ad,e), whatever the window height.
+            Assert.Equal(Math.Round(1 / (0.13 * 50 / 100 + 0.04 * 50 / 80), 3), window.GetAluminiumFrameUValue(), 6);
+            window.WindowHeight = 2400;
+            window.UpdateAluminiumFrameUValues();
+            Assert.Equal(Math.Round(1 / (0.13 * 50 / 100 + 0.04 * 50 / 80), 3), window.GetAluminiumFrameUValue(), 6);
 
             window.UpdateSteelFrameUValues();
             window.UpdateAluminiumFrameUValues();
