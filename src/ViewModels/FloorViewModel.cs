@@ -991,7 +991,7 @@ namespace UValueCalculator.ViewModels
             // Count - 2 keeps a layer from moving past the external layer at the end. With five
             // layers, only 1 and 2 can move down. A floor with no external layer, such as a slab
             // on ground, lets the second-to-last layer move down too.
-            return index < Floor.Elements.Count - (IsFixedLayer(Floor.Elements[^1]) ? 2 : 1);
+            return index < Floor.Elements.Count - (Floor.Elements.Count > 0 && IsFixedLayer(Floor.Elements[^1]) ? 2 : 1);
         }
 
         private void MoveLayerDown(object parameter)
