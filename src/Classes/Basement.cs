@@ -440,13 +440,6 @@ public class Basement : BaseCalculation, INotifyPropertyChanged
         // down does not catch.
         double floorUG = 1 / WeightedAverageResistance;
 
-        double floorArea;
-        
-        if (WeightedAverageResistance > 0)
-            floorArea = 1 / WeightedAverageResistance;
-        else
-            floorArea = 0.5;
-
         // Unlike the heated case this uses fixed surface resistances and the user floor resistance
         // instead of the layer total.
         double z = lambdaG * (rsi + thermalResFloor + re) + (WallThickness / 1000);
