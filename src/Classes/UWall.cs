@@ -138,9 +138,8 @@ namespace UValueCalculator.Classes
                     if (airLayerIndex >= 0 && VentResistance > 0)
                     {
                         // Conductivity mode is switched off while the resistance is written, then
-                        // put back as it was. This suggests the element takes the resistance as
-                        // given only in resistance mode; that depends on UElement, which is not
-                        // shown here.
+                        // put back as it was: the element takes the resistance as given only in
+                        // resistance mode.
                         bool savedUseConductivityMode = Elements[airLayerIndex].UseConductivityMode;
                         Elements[airLayerIndex].UseConductivityMode = false;
                         Elements[airLayerIndex].ThermalResistance = VentResistance;
@@ -163,7 +162,7 @@ namespace UValueCalculator.Classes
                         }
                     }
 
-                    // The base class computes the layer-sum U-value into UValue and presumably
+                    // The base class computes the layer-sum U-value into UValue and
                     // TotalThermalResistance, which the corrections below divide by. Every
                     // correction must therefore come after this call.
                     base.CalculationUValue();
@@ -179,18 +178,18 @@ namespace UValueCalculator.Classes
                         CalculateStudU();
                     }
 
-                    // The order matters: SetAirLevel may reassign AirLayer, and several methods
+                    // The order matters: CalculateAirDeltaU may reassign AirLayer, and several methods
                     // read TotalThermalResistance from the base run above.
-                    SetAirLevel();
+                    CalculateAirDeltaU();
                     CalculateFixingDeltaU();
                     CalculateBracketsDeltaU();
-                    CalculateTilesDeltaU();
+                    CalculateWallTieDeltaU();
                     CalculateRailU();
 
                     CalculateSheetProfileDeltaU();
 
                     CalculateZSkinPanelUValue();
-                    CalculateConnextor_DeltaU();
+                    CalculateFormworkDeltaU();
                     CalculateRainScreedDeltaU();
 
                     if (IncludeWindPost)
@@ -284,8 +283,8 @@ namespace UValueCalculator.Classes
         /// </summary>
         private void CalcVentilationResistances()
         {
-            double vf1 = 0;
-            double vf3 = 0;
+            double cavityResistance = 0;
+            double externalSurfaceResistance = 0;
             // VentThickness is in millimetres, and the lookup tables are keyed in metres. Example:
             // 25 mm becomes 0.025, which then rounds to 0.03 in the tables.
             double ventThickM = VentThickness / 1000.0;
@@ -303,23 +302,23 @@ namespace UValueCalculator.Classes
                 // SlightlyVentilated and Overturn are not covered here, so they give 0 for both.
                 if (Emissivity == EmissivityMode.Normal && Ventilation == VentilationType.Ventilated)
                 {
-                    vf3 = 0.74;
-                    vf1 = 0.29;
+                    externalSurfaceResistance = 0.74;
+                    cavityResistance = 0.29;
                 }
                 else if (Emissivity == EmissivityMode.Normal && Ventilation == VentilationType.Unventilated)
                 {
-                    vf3 = 0.23;
-                    vf1 = 1.05;
+                    externalSurfaceResistance = 0.23;
+                    cavityResistance = 1.05;
                 }
                 else if (Emissivity == EmissivityMode.Low && Ventilation == VentilationType.Ventilated)
                 {
-                    vf3 = 1.66;
-                    vf1 = 0.29;
+                    externalSurfaceResistance = 1.66;
+                    cavityResistance = 0.29;
                 }
                 else if (Emissivity == EmissivityMode.Low && Ventilation == VentilationType.Unventilated)
                 {
-                    vf3 = 0.23;
-                    vf1 = 2.53;
+                    externalSurfaceResistance = 0.23;
+                    cavityResistance = 2.53;
                 }
             }
             else
@@ -329,23 +328,23 @@ namespace UValueCalculator.Classes
                 // than 10 mm (5 mm for Overturn above zero).
                 if (Emissivity == EmissivityMode.Normal && Ventilation == VentilationType.Unventilated)
                 {
-                    vf1 = GetResistanceUnVentilated_Normal(ventThickM);
+                    cavityResistance = GetResistanceUnVentilated_Normal(ventThickM);
                 }
                 else if (Emissivity == EmissivityMode.Low && Ventilation == VentilationType.Unventilated)
                 {
-                    vf1 = GetResistanceUnVentilated_Low(ventThickM);
+                    cavityResistance = GetResistanceUnVentilated_Low(ventThickM);
                 }
                 else if (Emissivity == EmissivityMode.Overturn && Ventilation == VentilationType.Ventilated)
                 {
-                    vf3 = ventThickM > 0 ? GetResistance_Vented_SpecialEmissivity(EmissivitySpecified) : 0;
+                    externalSurfaceResistance = ventThickM > 0 ? GetResistance_Vented_SpecialEmissivity(EmissivitySpecified) : 0;
                 }
                 else if (Emissivity == EmissivityMode.Normal && Ventilation == VentilationType.Ventilated)
                 {
-                    vf3 = ventThickM > 0.01 ? 0.74 : 0;
+                    externalSurfaceResistance = ventThickM > 0.01 ? 0.74 : 0;
                 }
                 else if (Emissivity == EmissivityMode.Low && Ventilation == VentilationType.Ventilated)
                 {
-                    vf3 = ventThickM > 0.01 ? 1.66 : 0;
+                    externalSurfaceResistance = ventThickM > 0.01 ? 1.66 : 0;
                 }
 
                 // SlightlyVentilated is checked after the chain above and overrides both values.
@@ -353,18 +352,18 @@ namespace UValueCalculator.Classes
                 // external-surface value.
                 if (Emissivity == EmissivityMode.Normal && Ventilation == VentilationType.SlightlyVentilated)
                 {
-                    vf1 = 1.05;
-                    vf3 = 0.74;
+                    cavityResistance = 1.05;
+                    externalSurfaceResistance = 0.74;
                 }
                 else if (Emissivity == EmissivityMode.Low && Ventilation == VentilationType.SlightlyVentilated)
                 {
-                    vf1 = 2.53;
-                    vf3 = 1.66;
+                    cavityResistance = 2.53;
+                    externalSurfaceResistance = 1.66;
                 }
             }
 
-            VentResistance = vf1;
-            VentRSe = vf3;
+            VentResistance = cavityResistance;
+            VentRSe = externalSurfaceResistance;
         }
 
         /// <summary>
@@ -666,7 +665,7 @@ namespace UValueCalculator.Classes
         /// air layer's share of total resistance. Example: level 2, layer R 0.5, total R 4 gives
         /// 0.04 × (0.125)² = 0.000625.
         /// </summary>
-        private void SetAirLevel()
+        private void CalculateAirDeltaU()
         {
             AirDeltaU = 0;
 
@@ -747,16 +746,15 @@ namespace UValueCalculator.Classes
                     default: airLevelValue = 0; break;
                 }
 
-                double cal = airLevelValue;
-                AirDeltaU = Math.Round(cal * resistanceRatio, 4);
+                AirDeltaU = Math.Round(airLevelValue * resistanceRatio, 4);
             }
 
             // Terms below 3% of the base U-value, taken as 1 / total R, are treated as negligible
             // and set to 0. Example: total R 4 gives a 0.0075 threshold. A zero total R makes this
             // infinity, so every term is dropped.
-            double wc0 = 1 / TotalThermalResistance;
+            double baseUValue = 1 / TotalThermalResistance;
 
-            if (AirDeltaU < 0.03 * wc0) AirDeltaU = 0;
+            if (AirDeltaU < 0.03 * baseUValue) AirDeltaU = 0;
             AirDeltaU = Math.Round(AirDeltaU, 4);
         }
 
@@ -831,12 +829,12 @@ namespace UValueCalculator.Classes
             }
 
             int index = -1;
-            double maxArea = 0;
+            double maxThickness = 0;
             for (int i = 0; i < Elements.Count; i++)
             {
-                if (Elements[i].ThermalConductivity < 0.1 && Elements[i].Thickness > maxArea)
+                if (Elements[i].ThermalConductivity < 0.1 && Elements[i].Thickness > maxThickness)
                 {
-                    maxArea = Elements[i].Thickness;
+                    maxThickness = Elements[i].Thickness;
                     index = i;
                 }
             }
@@ -854,12 +852,12 @@ namespace UValueCalculator.Classes
             if (WallBracketsNumber <= 0 || WallBracketCrossSection <= 0 || WallBracketLambda <= 0 || Elements == null || Elements.Count <= BracketsLayer)
                 return;
 
-            double Wu = TotalThermalResistance;
-            double Wci = Elements[BracketsLayer].ThermalResistance;
+            double totalResistance = TotalThermalResistance;
+            double layerResistance = Elements[BracketsLayer].ThermalResistance;
 
             double crossSecArea = WallBracketCrossSection / 1000000.0;
-            double ratio = Math.Pow(Wci / Wu, 2);
-            WallBracketDeltaU = 0.8 * WallBracketsNumber * WallBracketLambda * crossSecArea * ratio / Wu;
+            double ratio = Math.Pow(layerResistance / totalResistance, 2);
+            WallBracketDeltaU = 0.8 * WallBracketsNumber * WallBracketLambda * crossSecArea * ratio / totalResistance;
             WallBracketDeltaU = Math.Round(WallBracketDeltaU, 4);
         }
 
@@ -868,7 +866,7 @@ namespace UValueCalculator.Classes
         /// the layer's gives a negative value, which the 3% threshold then sets to 0. Plastic ties
         /// give 0.
         /// </summary>
-        private void CalculateTilesDeltaU()
+        private void CalculateWallTieDeltaU()
         {
             WallTilesDeltaU = 0;
 
@@ -888,8 +886,8 @@ namespace UValueCalculator.Classes
 
             WallTilesDeltaU = a_f * deltaLambda * (Af / thickness_i) * n_f;
 
-            double wc0 = 1 / TotalThermalResistance;
-            if (WallTilesDeltaU < 0.03 * wc0) WallTilesDeltaU = 0;
+            double baseUValue = 1 / TotalThermalResistance;
+            if (WallTilesDeltaU < 0.03 * baseUValue) WallTilesDeltaU = 0;
 
             WallTilesDeltaU = Math.Round(WallTilesDeltaU, 4);
         }
@@ -1013,7 +1011,7 @@ namespace UValueCalculator.Classes
             }
         }
 
-        private void CalculateConnextor_DeltaU()
+        private void CalculateFormworkDeltaU()
         {
             FormworkDeltaUV = Math.Round(FormworkDeltaU, 4);
         }
@@ -1786,7 +1784,7 @@ namespace UValueCalculator.Classes
 
         /// <summary>
         /// Applies the same defaults as the fixing defaults, but to the wall-tie inputs that
-        /// CalculateTilesDeltaU reads.
+        /// CalculateWallTieDeltaU reads.
         /// </summary>
         private void ApplyWallTieDefaults()
         {
@@ -2074,7 +2072,7 @@ namespace UValueCalculator.Classes
                     {
                         FormworkMetal = false;
                         FormworkDeltaU = 0.08;
-                        CalculateConnextor_DeltaU();
+                        CalculateFormworkDeltaU();
                         RequestCalculation();
                     }
                 }
@@ -2094,7 +2092,7 @@ namespace UValueCalculator.Classes
                         FormworkPlastic = false;
                         // As plastic forces its 0.08, metal sets its own 0.01.
                         FormworkDeltaU = 0.01;
-                        CalculateConnextor_DeltaU();
+                        CalculateFormworkDeltaU();
                         RequestCalculation();
                     }
                 }
@@ -2109,7 +2107,7 @@ namespace UValueCalculator.Classes
             {
                 if (SetField(ref _formworkDeltaU, value))
                 {
-                    CalculateConnextor_DeltaU();
+                    CalculateFormworkDeltaU();
                     RequestCalculation();
                 }
             }
