@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Windows.Controls;
 
 namespace UValueCalculator.Classes;
 
@@ -147,9 +146,9 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// <summary>
     ///     DividerLeftSide, distance from the widow divider to the left side edge of window glazing in [mm]
     /// </summary>
-    private double _windowLeftSide;
+    private double _dividerLeftSide;
 
-    private bool _Ug;
+    private bool _ug;
 
     private bool _specifyUValue;
 
@@ -203,7 +202,7 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
 
     private double _plasticUValue3;
 
-    private double _plasticlinearValue;
+    private double _plasticLinearValue;
 
     private double _aluminiumProjectRSide;
 
@@ -225,16 +224,16 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
 
     private double _aluminiumLinearValue;
 
-    private double _aframeLSideDO;
+    private double _aluminiumDeveloperLSideOuter;
 
     private double _steelFrameUValue;
 
     private string _orientation;
 
-    private double _aframe_DividerSide_Develop;
+    private double _aluminiumDeveloperDividerInner;
 
-    private double _StreelFrameUValue2;
-    private double _StreelFrameUValue3;
+    private double _steelFrameUValue2;
+    private double _steelFrameUValue3;
 
     private double _steelProjectRSide;
 
@@ -254,19 +253,19 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
 
     private double _steelDeveloperDividerOuter;
 
-    private double _aframeRSideDO;
+    private double _aluminiumDeveloperRSideOuter;
 
-    private double _G_Uvalue;
+    private double _gUValue;
 
-    private double _aframe_DividerSide_DevelopO;
+    private double _aluminiumDeveloperDividerOuter;
 
-    private double _aframeRSideD;
+    private double _aluminiumDeveloperRSideInner;
 
-    private double _aframeLSideD;
+    private double _aluminiumDeveloperLSideInner;
 
-    private double _slinearValue;
+    private double _steelLinearValue;
 
-    private bool _IncludeDivider;
+    private bool _includeDivider;
 
     public string Type { get; set; } = "Window";
 
@@ -292,7 +291,7 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
 
     private string _aluminiumType = string.Empty;
 
-    private string _GlazingDesc = string.Empty;
+    private string _glazingDescription = string.Empty;
 
     private string _steelSpacerType = string.Empty;
 
@@ -384,11 +383,11 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// </summary>
     public double DividerLeftSide
     {
-        get => _windowLeftSide;
+        get => _dividerLeftSide;
         set
         {
-            if (value.Equals(_windowLeftSide)) return;
-            _windowLeftSide = value;
+            if (value.Equals(_dividerLeftSide)) return;
+            _dividerLeftSide = value;
             OnPropertyChanged();
             if (CurrentData.Instance.SelectedUinfo?.DoCalcNow ?? false) CalculationUValue();
         }
@@ -414,11 +413,11 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// </summary>
     public bool Ug
     {
-        get => _Ug;
+        get => _ug;
         set
         {
-            if (value.Equals(_Ug)) return;
-            _Ug = value;
+            if (value.Equals(_ug)) return;
+            _ug = value;
             OnPropertyChanged();
             if (CurrentData.Instance.SelectedUinfo?.DoCalcNow ?? false) CalculationUValue();
         }
@@ -850,11 +849,11 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// </summary>
     public double PlasticlinearValue
     {
-        get => _plasticlinearValue;
+        get => _plasticLinearValue;
         set
         {
-            if (value.Equals(_plasticlinearValue)) return;
-            _plasticlinearValue = value;
+            if (value.Equals(_plasticLinearValue)) return;
+            _plasticLinearValue = value;
             OnPropertyChanged();
             if (CurrentData.Instance.SelectedUinfo?.DoCalcNow ?? false) CalculationUValue();
         }
@@ -1087,11 +1086,11 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// </summary>
     public string GlazingDescription
     {
-        get => _GlazingDesc;
+        get => _glazingDescription;
         set
         {
-            if (value.Equals(_GlazingDesc)) return;
-            _GlazingDesc = value;
+            if (value.Equals(_glazingDescription)) return;
+            _glazingDescription = value;
             OnPropertyChanged();
         }
     }
@@ -1103,12 +1102,12 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// </summary>
     public double Aluminium_Developer_LSide_Outer
     {
-        get => _aframeLSideDO;
+        get => _aluminiumDeveloperLSideOuter;
         set
         {
-            if (value.Equals(_aframeLSideDO)) return;
-            _aframeLSideDO = value;
-            Aluminium_Frame_UValue = CalculateAluminiumFrameUValue(Aluminium_Project_LSide, Aluminium_Developer_LSide_Inner, _aframeLSideDO,
+            if (value.Equals(_aluminiumDeveloperLSideOuter)) return;
+            _aluminiumDeveloperLSideOuter = value;
+            Aluminium_Frame_UValue = CalculateAluminiumFrameUValue(Aluminium_Project_LSide, Aluminium_Developer_LSide_Inner, _aluminiumDeveloperLSideOuter,
                 Aluminium_Thermal_UValue);
             OnPropertyChanged();
             if (CurrentData.Instance.SelectedUinfo?.DoCalcNow ?? false) CalculationUValue();
@@ -1153,12 +1152,12 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// </summary>
     public double Aluminium_Developer_Divider_Inner
     {
-        get => _aframe_DividerSide_Develop;
+        get => _aluminiumDeveloperDividerInner;
         set
         {
-            if (value.Equals(_aframe_DividerSide_Develop)) return;
-            _aframe_DividerSide_Develop = value;
-            Aluminium_Frame_UValue2 = CalculateAluminiumFrameUValue(Aluminium_Project_Divider, _aframe_DividerSide_Develop,
+            if (value.Equals(_aluminiumDeveloperDividerInner)) return;
+            _aluminiumDeveloperDividerInner = value;
+            Aluminium_Frame_UValue2 = CalculateAluminiumFrameUValue(Aluminium_Project_Divider, _aluminiumDeveloperDividerInner,
                 Aluminium_Developer_Divider_Outer, Aluminium_Thermal_UValue2);
             OnPropertyChanged();
             if (CurrentData.Instance.SelectedUinfo?.DoCalcNow ?? false) CalculationUValue();
@@ -1170,11 +1169,11 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// </summary>
     public double Steel_Frame_UValue2
     {
-        get => _StreelFrameUValue2;
+        get => _steelFrameUValue2;
         set
         {
-            if (value.Equals(_StreelFrameUValue2)) return;
-            _StreelFrameUValue2 = value;
+            if (value.Equals(_steelFrameUValue2)) return;
+            _steelFrameUValue2 = value;
             OnPropertyChanged();
             if (CurrentData.Instance.SelectedUinfo?.DoCalcNow ?? false) CalculationUValue();
         }
@@ -1185,11 +1184,11 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// </summary>
     public double Steel_Frame_UValue3
     {
-        get => _StreelFrameUValue3;
+        get => _steelFrameUValue3;
         set
         {
-            if (value.Equals(_StreelFrameUValue3)) return;
-            _StreelFrameUValue3 = value;
+            if (value.Equals(_steelFrameUValue3)) return;
+            _steelFrameUValue3 = value;
             OnPropertyChanged();
             if (CurrentData.Instance.SelectedUinfo?.DoCalcNow ?? false) CalculationUValue();
         }
@@ -1396,12 +1395,12 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// </summary>
     public double Aluminium_Developer_RSide_Outer
     {
-        get => _aframeRSideDO;
+        get => _aluminiumDeveloperRSideOuter;
         set
         {
-            if (value.Equals(_aframeRSideDO)) return;
-            _aframeRSideDO = value;
-            Aluminium_Frame_UValue3 = CalculateAluminiumFrameUValue(Aluminium_Project_RSide, Aluminium_Developer_RSide_Inner, _aframeRSideDO,
+            if (value.Equals(_aluminiumDeveloperRSideOuter)) return;
+            _aluminiumDeveloperRSideOuter = value;
+            Aluminium_Frame_UValue3 = CalculateAluminiumFrameUValue(Aluminium_Project_RSide, Aluminium_Developer_RSide_Inner, _aluminiumDeveloperRSideOuter,
                 Aluminium_Thermal_UValue3);
             OnPropertyChanged();
             CalculationUValue();
@@ -1415,11 +1414,11 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// </summary>
     public double G_Uvalue
     {
-        get => _G_Uvalue;
+        get => _gUValue;
         set
         {
-            if (value.Equals(_G_Uvalue)) return;
-            _G_Uvalue = value;
+            if (value.Equals(_gUValue)) return;
+            _gUValue = value;
             OnPropertyChanged();
             // A negative value makes the calculation fall back to the nominal centre-pane formula.
             CalculationUValue();
@@ -1431,13 +1430,13 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// </summary>
     public double Aluminium_Developer_Divider_Outer
     {
-        get => _aframe_DividerSide_DevelopO;
+        get => _aluminiumDeveloperDividerOuter;
         set
         {
-            if (value.Equals(_aframe_DividerSide_DevelopO)) return;
-            _aframe_DividerSide_DevelopO = value;
+            if (value.Equals(_aluminiumDeveloperDividerOuter)) return;
+            _aluminiumDeveloperDividerOuter = value;
             Aluminium_Frame_UValue2 = CalculateAluminiumFrameUValue(Aluminium_Project_Divider, Aluminium_Developer_Divider_Inner,
-                _aframe_DividerSide_DevelopO, Aluminium_Thermal_UValue2);
+                _aluminiumDeveloperDividerOuter, Aluminium_Thermal_UValue2);
             OnPropertyChanged();
             CalculationUValue();
         }
@@ -1448,12 +1447,12 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// </summary>
     public double Aluminium_Developer_RSide_Inner
     {
-        get => _aframeRSideD;
+        get => _aluminiumDeveloperRSideInner;
         set
         {
-            if (value.Equals(_aframeRSideD)) return;
-            _aframeRSideD = value;
-            Aluminium_Frame_UValue3 = CalculateAluminiumFrameUValue(Aluminium_Project_RSide, _aframeRSideD, Aluminium_Developer_RSide_Outer,
+            if (value.Equals(_aluminiumDeveloperRSideInner)) return;
+            _aluminiumDeveloperRSideInner = value;
+            Aluminium_Frame_UValue3 = CalculateAluminiumFrameUValue(Aluminium_Project_RSide, _aluminiumDeveloperRSideInner, Aluminium_Developer_RSide_Outer,
                 Aluminium_Thermal_UValue3);
             OnPropertyChanged();
             CalculationUValue();
@@ -1465,12 +1464,12 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// </summary>
     public double Aluminium_Developer_LSide_Inner
     {
-        get => _aframeLSideD;
+        get => _aluminiumDeveloperLSideInner;
         set
         {
-            if (value.Equals(_aframeLSideD)) return;
-            _aframeLSideD = value;
-            Aluminium_Frame_UValue = CalculateAluminiumFrameUValue(Aluminium_Project_LSide, _aframeLSideD, Aluminium_Developer_LSide_Outer,
+            if (value.Equals(_aluminiumDeveloperLSideInner)) return;
+            _aluminiumDeveloperLSideInner = value;
+            Aluminium_Frame_UValue = CalculateAluminiumFrameUValue(Aluminium_Project_LSide, _aluminiumDeveloperLSideInner, Aluminium_Developer_LSide_Outer,
                 Aluminium_Thermal_UValue);
             OnPropertyChanged();
             CalculationUValue();
@@ -1482,11 +1481,11 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// </summary>
     public double Steel_linearValue
     {
-        get => _slinearValue;
+        get => _steelLinearValue;
         set
         {
-            if (value.Equals(_slinearValue)) return;
-            _slinearValue = value;
+            if (value.Equals(_steelLinearValue)) return;
+            _steelLinearValue = value;
             OnPropertyChanged();
             CalculationUValue();
         }
@@ -1497,11 +1496,11 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     /// </summary>
     public bool IncludeDivider
     {
-        get => _IncludeDivider;
+        get => _includeDivider;
         set
         {
-            if (value.Equals(_IncludeDivider)) return;
-            _IncludeDivider = value;
+            if (value.Equals(_includeDivider)) return;
+            _includeDivider = value;
             OnPropertyChanged();
             CalculationUValue();
         }
@@ -1531,33 +1530,33 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
                 l = 2 * (windowHeightM + windowWidthM);
 
                 // IGU internal dimensions: deductions to IGU internal size
-                double LSmm = Wood_frameLSideW / 1000.0;     // Left side frame width
+                double topDeduction = Wood_frameLSideW / 1000.0;     // Left side frame width
                 // Every side deduction here uses the left side width except the right-hand term,
                 // which uses Wood_frameRSideW.
-                double LTmm = Wood_frameLSideW / 1000.0;     // Left side frame width (symmetry)
-                double fw = windowHeightM - LSmm - LTmm;     // Glazed height
+                double bottomDeduction = Wood_frameLSideW / 1000.0;     // Left side frame width (symmetry)
+                double glazedHeight = windowHeightM - topDeduction - bottomDeduction;     // Glazed height
                 // Negative glazed sizes are clamped to 0 so that oversized frame widths give a
                 // length of 0, not a negative length.
-                if (fw < 0) fw = 0;
+                if (glazedHeight < 0) glazedHeight = 0;
 
-                double RSmm = Wood_frameLSideW / 1000.0;     // Left side frame width (symmetry)
-                double RTmm = Wood_frameRSideW / 1000.0;     // Right side frame width
-                double Dmm = IncludeDivider ? Wood_frameDividerW / 1000.0 : 0;  // Divider width if present
-                double fh = windowWidthM - RSmm - RTmm - Dmm; // Glazed width
-                if (fh < 0) fh = 0;
+                double leftDeduction = Wood_frameLSideW / 1000.0;     // Left side frame width (symmetry)
+                double rightDeduction = Wood_frameRSideW / 1000.0;     // Right side frame width
+                double dividerDeduction = IncludeDivider ? Wood_frameDividerW / 1000.0 : 0;  // Divider width if present
+                double glazedWidth = windowWidthM - leftDeduction - rightDeduction - dividerDeduction; // Glazed width
+                if (glazedWidth < 0) glazedWidth = 0;
 
                 // With a divider there are two panes, so the glazed height is counted four times
-                // and the width twice. Example: fw 1.06 and fh 0.86 give 5.96 m with a divider, or
-                // 3.84 m without.
+                // and the width twice. Example: glazedHeight 1.06 and glazedWidth 0.86 give 5.96 m
+                // with a divider, or 3.84 m without.
                 if (IncludeDivider)
                 {
                     // With a divider, each glazed pane adds its own vertical edges
-                    l = 4 * fw + 2 * fh;
+                    l = 4 * glazedHeight + 2 * glazedWidth;
                 }
                 else
                 {
                     // No divider: perimeter of the single glazed area
-                    l = 2 * (fw + fh);
+                    l = 2 * (glazedHeight + glazedWidth);
                 }
                 break;
 
@@ -1894,9 +1893,8 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
         double dividerWidth = 0;
         double w = WindowWidth/1000.0;
         double h = WindowHeight/1000.0;
-        // Despite its name, this holds the whole window area in m².
-        double totalLength = w * h; // m2
-        double lPerimiter = 0; // m 
+        double totalArea = w * h; // m2
+        double horizontalMemberWidth = 0; // m 
         
         
         switch (FrameType)
@@ -1906,34 +1904,34 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
                 rightFrameWidth = Wood_frameRSideW/1000.0;
                 dividerWidth = IncludeDivider ? Wood_frameDividerW/1000.0 : 0;
                 // The top and bottom members are taken to be as deep as the left side member.
-                lPerimiter = leftFrameWidth;
+                horizontalMemberWidth = leftFrameWidth;
                 break;
             case FrameTypes.PlasticFrame:
                 leftFrameWidth = Plastic_frameLSide/1000.0;
                 rightFrameWidth = Plastic_frameRSideW/1000.0;
                 dividerWidth = IncludeDivider ? Plastic_frameDividerW/1000.0 : 0;
-                lPerimiter = leftFrameWidth;
+                horizontalMemberWidth = leftFrameWidth;
                 break;
             case FrameTypes.AluminiumFrame:
                 leftFrameWidth = Aluminium_Project_LSide/1000.0;
                 rightFrameWidth = Aluminium_Project_RSide/1000.0;
                 dividerWidth = IncludeDivider ? Aluminium_Project_Divider/1000.0 : 0;
-                lPerimiter = leftFrameWidth;
+                horizontalMemberWidth = leftFrameWidth;
                 break;
             case FrameTypes.SteelFrame:
                 leftFrameWidth = Steel_Project_LSide/1000.0;
                 rightFrameWidth = Steel_Project_RSide/1000.0;
                 dividerWidth = IncludeDivider ? Steel_Project_Divider/1000.0 : 0;
-                lPerimiter = leftFrameWidth;
+                horizontalMemberWidth = leftFrameWidth;
                 break;
         }
 
         // Frame area
-        double gla = leftFrameWidth * h 
+        double frameArea = leftFrameWidth * h 
                      + rightFrameWidth * h 
                      + (dividerWidth * h)
-                    +  2 * lPerimiter * (w - leftFrameWidth - rightFrameWidth - dividerWidth);
-        return totalLength - gla;
+                    +  2 * horizontalMemberWidth * (w - leftFrameWidth - rightFrameWidth - dividerWidth);
+        return totalArea - frameArea;
     }
 
     public (double ag1, double ag2, double ag3, double totalGlazedArea, double totalArea) CalculateFrameAreas()
@@ -1976,10 +1974,10 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
             double totalFrameArea = totalArea - totalGlazedArea;
             
             // Calculate linear lengths
-            double dividerLength = (DividerLeftSide > 0 ? DividerLeftSide : WindowWidth / 2) / 1000.0;  // Left from divider
+            double leftOfDivider = (DividerLeftSide > 0 ? DividerLeftSide : WindowWidth / 2) / 1000.0;  // Left from divider
             // Both halves use DividerLeftSide, or half the width without one, so the top and
             // bottom members are split evenly on the two sides.
-            double dividerRight = dividerLength;  // Right from divider
+            double rightOfDivider = leftOfDivider;  // Right from divider
             
             // Area of the vertical frame members = height × (leftFrameWidth + rightFrameWidth + dividerWidth)
             double frameAreaVertical = totalHeight * (leftFrameWidth + rightFrameWidth + dividerWidth);
@@ -1988,15 +1986,15 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
             double frameAreaHorizontal = totalFrameArea - frameAreaVertical;
             
             // Depth of the horizontal frame members
-            double horizontalFrameArea = frameAreaHorizontal / (2 * (dividerLength + dividerRight));
+            double horizontalFrameDepth = frameAreaHorizontal / (2 * (leftOfDivider + rightOfDivider));
             
             // Ag1  Left frame area including its share of the top and bottom members
             double ag1 = (leftFrameWidth*totalHeight)
-                        + (2 * horizontalFrameArea * dividerLength);
+                        + (2 * horizontalFrameDepth * leftOfDivider);
 
             // Ag2  Right frame area including its share of the top and bottom members
             double ag2 = (rightFrameWidth*totalHeight)
-                         + (2 * horizontalFrameArea * dividerRight);
+                         + (2 * horizontalFrameDepth * rightOfDivider);
             
             // Ag3  Divider frame area
             double ag3 = dividerWidth*totalHeight;
@@ -2010,22 +2008,22 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     ///     Calculates the steel frame U-value from the given projected and developed (inner and outer) dimensions
     /// </summary>
     /// <returns>Steel frame U-value in W/(m²·K)</returns>
-    public double CalculateSteelFrameUValue(double projectedArea, double developedInnerArea, double developedOuterArea)
+    public double CalculateSteelFrameUValue(double projectedWidth, double developedInnerWidth, double developedOuterWidth)
     {
         
         // Convert to meters
-        projectedArea /= 1000.0;
+        projectedWidth /= 1000.0;
         // Widths are converted to metres. The constants 0.1 and 0.04 divide the inner and outer
         // developed widths respectively.
-        developedInnerArea /= 1000.0;
-        developedOuterArea /= 1000.0;
+        developedInnerWidth /= 1000.0;
+        developedOuterWidth /= 1000.0;
         
     
         // Internal conduction coefficient
-        double aluminiumConductionFactor = 9.036036036036037;
+        double conductionFactor = 9.036036036036037;
 
-        double numerator = 3.0 * ((developedInnerArea / 0.1) + (developedOuterArea / 0.04));
-        double denominator = aluminiumConductionFactor * 2.0 * projectedArea;
+        double numerator = 3.0 * ((developedInnerWidth / 0.1) + (developedOuterWidth / 0.04));
+        double denominator = conductionFactor * 2.0 * projectedWidth;
         
         // Example: projected 50, inner 60, outer 60 mm give 3 × (0.6 + 1.5) / (9.036 × 2 × 0.05) ≈
         // 6.972. A projected width of 0 divides by zero, giving infinity or NaN under double
@@ -2058,11 +2056,9 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
         // Uf = 1 / (Rsi·Af/Ad,i + Rse·Af/Ad,e). Example: projected 50 mm, inner 100 mm and outer
         // 80 mm give 1 / (0.13 × 0.5 + 0.04 × 0.625) = 1 / 0.09 ≈ 11.111. A member with no
         // projected width, such as a divider not yet entered, gives 0.
-        double AframeValue = aProjected > 0 ? 1 / (0.13 * aProjected / aInner + 0.04 * aProjected / aOuter) : 0;
+        double frameUValue = aProjected > 0 ? 1 / (0.13 * aProjected / aInner + 0.04 * aProjected / aOuter) : 0;
 
-        double roundedU = Math.Round(AframeValue, 3);
-
-        return roundedU; 
+        return Math.Round(frameUValue, 3);
     }
 
     #endregion
@@ -2099,7 +2095,7 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
             }
             // The centre-pane value comes from G_Uvalue, or from the nominal formula when G_Uvalue
             // is negative.
-            double lSuValue = GetCenterPaneUValue();
+            double centerPaneUValue = GetCenterPaneUValue();
             double uValue = 0;
 
             // Populate spacer and thermal transmittance properties
@@ -2125,9 +2121,9 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
 
             var psiTotal = GetLinearThermalTransmittance();
             double l = 0;
-            // ag1 to ag3 are the frame member areas, aggT is the glazed area and agTotal is width
+            // ag1 to ag3 are the frame member areas, glazedArea is the glazed area and totalArea is width
             // × height, all in m².
-            var (ag1, ag2, ag3, aggT, agTotal) = CalculateFrameAreas();
+            var (ag1, ag2, ag3, glazedArea, totalArea) = CalculateFrameAreas();
 
             // Steel framing
             if (FrameType == FrameTypes.SteelFrame)
@@ -2185,7 +2181,7 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
             }
             // Total frame area: the whole area less the glazed area, which holds with or
             // without a divider.
-            var at = agTotal - aggT;
+            var at = totalArea - glazedArea;
             // Single glazing carries no edge loss, whatever the linear value holds.
             if (GlazingType == "Single")
             {
@@ -2195,7 +2191,7 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
             // Area-weighted result: (Ug·Ag + Uf·Af + ψ·l) / A. Wood example: 1000 × 1200 mm, 70 mm
             // sides, no divider, Ug 1.4, Uf 1.74, ψ 0.06. That gives Ag 0.9116, Af 0.2884 and l
             // 3.84, so (1.27624 + 0.501816 + 0.2304) / 1.2 ≈ 1.674.
-            uValue = (lSuValue * aggT + at * uValue + psiTotal * l) / agTotal;
+            uValue = (centerPaneUValue * glazedArea + at * uValue + psiTotal * l) / totalArea;
             // UValue is assigned once, so the stored previous value is the last run's result.
             // The correction tests only Orientation == "Horizontal". For example, 1.674 becomes
             // 1.841.
@@ -2239,14 +2235,14 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     public double CalculateCenterPaneUValue()
     {
         // Constants for calculation
-        double Rse = 0.13; // Surface resistance
-        double Rsige = 0.04; // Surface resistance
+        double Rsi = 0.13; // Surface resistance
+        double Rse = 0.04; // Surface resistance
         
-        double previousT = 0.004; // Thickness of each pane in meters
+        double paneThickness = 0.004; // Thickness of each pane in meters
         double insulationDepth = 0.17; // Insulation material depth in meters
 
         // 1 / (0.13 + 0.004 + 0.17 + 0.004 + 0.04) = 1 / 0.348 ≈ 2.874 W/m²·K.
-        return 1 / (Rse + previousT + insulationDepth + previousT + Rsige);
+        return 1 / (Rsi + paneThickness + insulationDepth + paneThickness + Rse);
     }
     
     /// <summary>
@@ -2324,21 +2320,21 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
     public void UpdateAluminiumFrameUValues()
     {
         // Default thermal break width in mm
-        double aluminiumFrameDepth = 20; // mm
+        double thermalBreakWidth = 20; // mm
         
         // Update all aluminium frame U-values
         Aluminium_Frame_UValue = CalculateAluminiumFrameUValue(Aluminium_Project_LSide, Aluminium_Developer_LSide_Inner, 
-                                                               Aluminium_Developer_LSide_Outer, aluminiumFrameDepth);
+                                                               Aluminium_Developer_LSide_Outer, thermalBreakWidth);
         // The right side writes to the third value, as the frame setters do. Without a divider,
         // the second value keeps whatever it held before.
         Aluminium_Frame_UValue3 = CalculateAluminiumFrameUValue(Aluminium_Project_RSide, Aluminium_Developer_RSide_Inner, 
-                                                                Aluminium_Developer_RSide_Outer, aluminiumFrameDepth);
+                                                                Aluminium_Developer_RSide_Outer, thermalBreakWidth);
         
         // Only update divider if present
         if (IncludeDivider)
         {
             Aluminium_Frame_UValue2 = CalculateAluminiumFrameUValue(Aluminium_Project_Divider, Aluminium_Developer_Divider_Inner, 
-                                                                    Aluminium_Developer_Divider_Outer, aluminiumFrameDepth);
+                                                                    Aluminium_Developer_Divider_Outer, thermalBreakWidth);
         }
     }
     
