@@ -209,27 +209,27 @@ namespace UValueCalculator.Classes.WallElements
                         // Layers are appended in list order, inside to outside, after whichever
                         // surface entries survived. The order of entries for a wall type is the
                         // order of the layers in the wall.
-                        wall.Elements.Add(config.AddParams());
+                        wall.Elements.Add(config.CreateElement());
                     }
                 }
             }
 
             // Ensure External Surface Resistance is correctly placed at the end
-            var outerCoat = wall.Elements.FirstOrDefault(e => e.Name == "External Surface Resistance");
-            if (outerCoat != null)
+            var externalSurface = wall.Elements.FirstOrDefault(e => e.Name == "External Surface Resistance");
+            if (externalSurface != null)
             {
                 // The value is set on every call, so switching the wall type away from rainscreen
                 // cladding resets it to 0.04. Here uInfo cannot be null, because the method
                 // returned earlier when the selected info was null.
-                outerCoat.ThermalResistance = (uInfo.Type == "Wall with Rainscreen Cladding") ? 0.13 : 0.04;
+                externalSurface.ThermalResistance = (uInfo.Type == "Wall with Rainscreen Cladding") ? 0.13 : 0.04;
 
                 // Added layers land after the external surface entry, so it has to be moved back
                 // to the last position. Remove followed by Add keeps the same instance, so the
                 // rewritten resistance goes with it.
-                if (wall.Elements.IndexOf(outerCoat) != wall.Elements.Count - 1)
+                if (wall.Elements.IndexOf(externalSurface) != wall.Elements.Count - 1)
                 {
-                    wall.Elements.Remove(outerCoat);
-                    wall.Elements.Add(outerCoat);
+                    wall.Elements.Remove(externalSurface);
+                    wall.Elements.Add(externalSurface);
                 }
             }
         }
@@ -248,13 +248,13 @@ namespace UValueCalculator.Classes.WallElements
             /// therefore never share element objects, and edits to one wall's layer cannot reach
             /// another wall.
             /// </summary>
-            public Func<UElement> AddParams { get; }
+            public Func<UElement> CreateElement { get; }
 
-            public ElementConfig(string name, List<string> applicableTypes, Func<UElement> addParams)
+            public ElementConfig(string name, List<string> applicableTypes, Func<UElement> createElement)
             {
                 Name = name;
                 ApplicableTypes = applicableTypes;
-                AddParams = addParams;
+                CreateElement = createElement;
             }
         }
     }
