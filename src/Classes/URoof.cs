@@ -145,65 +145,65 @@ namespace UValueCalculator.Classes
 
         #region BackingField + Public Properties (tracking changes)
 
-        private double _roofRecessedF;
+        private double _roofRecessedFixing;
         public double RoofRecessedFixing
         {
-            get => _roofRecessedF;
+            get => _roofRecessedFixing;
             set
             {
-                if (SetField(ref _roofRecessedF, value))
+                if (SetField(ref _roofRecessedFixing, value))
                 {
                     RequestCalculation();
                 }
             }
         }
 
-        private double _roofRecessedB;
+        private double _roofRecessedBrackets;
         public double RoofRecessedBrackets
         {
-            get => _roofRecessedB;
+            get => _roofRecessedBrackets;
             set
             {
-                if (SetField(ref _roofRecessedB, value))
+                if (SetField(ref _roofRecessedBrackets, value))
                 {
                     RequestCalculation();
                 }
             }
         }
 
-        private double _roofRecessedT;
+        private double _roofRecessedTiles;
         public double RoofRecessedTiles
         {
-            get => _roofRecessedT;
+            get => _roofRecessedTiles;
             set
             {
-                if (SetField(ref _roofRecessedT, value))
+                if (SetField(ref _roofRecessedTiles, value))
                 {
                     RequestCalculation();
                 }
             }
         }
 
-        private double _roofFtNum;
+        private double _roofNumFixing;
         public double RoofNumFixing
         {
-            get => _roofFtNum;
+            get => _roofNumFixing;
             set
             {
-                if (SetField(ref _roofFtNum, value))
+                if (SetField(ref _roofNumFixing, value))
                 {
                     RequestCalculation();
                 }
             }
         }
 
-        private double _roofFtNumB;
+        private double _roofNumB;
         public double RoofNumB
         {
-            get => _roofFtNumB;
+            get => _roofNumB;
             set
             {
-                if (SetField(ref _roofFtNumB, value))
+                if (SetField(ref _roofNumB, value))
                 {
                     RequestCalculation();
                 }
@@ -515,13 +515,13 @@ namespace UValueCalculator.Classes
             }
         }
 
-        private bool _Sheetprofile;
+        private bool _SheetProfileInsulationCompressed;
         public bool SheetProfileInsulationCompressed
         {
-            get => _Sheetprofile;
+            get => _SheetProfileInsulationCompressed;
             set
             {
-                if (SetField(ref _Sheetprofile, value))
+                if (SetField(ref _SheetProfileInsulationCompressed, value))
                 {
                     RequestCalculation();
                 }
@@ -678,13 +678,13 @@ namespace UValueCalculator.Classes
             }
         }
 
-        private double _RSpacelayer;
+        private double _RoofSpacelayer;
         public double RoofSpacelayer
         {
-            get => _RSpacelayer;
+            get => _RoofSpacelayer;
             set
             {
-                if (SetField(ref _RSpacelayer, value))
+                if (SetField(ref _RoofSpacelayer, value))
                 {
                     RequestCalculation();
                 }
@@ -745,32 +745,32 @@ namespace UValueCalculator.Classes
 
         // DeltaLambdaSheet, DeltaLambda (air), DeltaLambdaF, etc. are stored un-rounded
         // and rounded in their getters.
-        private double _DeltaLambdas;
+        private double _DeltaLambdaSheet;
         public double DeltaLambdaSheet
         {
-            get => Math.Round(_DeltaLambdas, 4);
-            set => SetField(ref _DeltaLambdas, value);
+            get => Math.Round(_DeltaLambdaSheet, 4);
+            set => SetField(ref _DeltaLambdaSheet, value);
         }
 
-        private double _DeltaLambda;
+        private double _AirDeltaU;
         public double AirDeltaU
         {
-            get => Math.Round(_DeltaLambda, 4);
-            set => SetField(ref _DeltaLambda, value);
+            get => Math.Round(_AirDeltaU, 4);
+            set => SetField(ref _AirDeltaU, value);
         }
 
-        private double _DeltaLambdaf;
+        private double _DeltaLambdaF;
         public double DeltaLambdaF
         {
-            get => Math.Round(_DeltaLambdaf, 4);
-            set => SetField(ref _DeltaLambdaf, value);
+            get => Math.Round(_DeltaLambdaF, 4);
+            set => SetField(ref _DeltaLambdaF, value);
         }
 
-        private double _DeltaLambdab;
+        private double _DeltaLambdaB;
         public double DeltaLambdaB
         {
-            get => Math.Round(_DeltaLambdab, 4);
-            set => SetField(ref _DeltaLambdab, value);
+            get => Math.Round(_DeltaLambdaB, 4);
+            set => SetField(ref _DeltaLambdaB, value);
         }
 
         private double _DeltaLambdaT;
@@ -794,13 +794,13 @@ namespace UValueCalculator.Classes
             set => SetField(ref _DeltaPitched, value);
         }
 
-        private bool _Beam50;
+        private bool _OffGroundJoistFlange50;
         public bool OffGroundJoistFlange50
         {
-            get => _Beam50;
+            get => _OffGroundJoistFlange50;
             set
             {
-                if (SetField(ref _Beam50, value))
+                if (SetField(ref _OffGroundJoistFlange50, value))
                 {
                     // Selecting 50 clears the 80 flag. The guard stops the 80 setter from clearing
                     // 50 in turn. Setting either flag to false leaves the other as it is.
@@ -834,13 +834,13 @@ namespace UValueCalculator.Classes
             ErrorMessage = message;
         }
 
-        private bool _Beam80;
+        private bool _OffGroundJoistFlange80;
         public bool OffGroundJoistFlange80
         {
-            get => _Beam80;
+            get => _OffGroundJoistFlange80;
             set
             {
-                if (SetField(ref _Beam80, value))
+                if (SetField(ref _OffGroundJoistFlange80, value))
                 {
                     if (!_isUpdatingFlange && value) // Check the guard flag
                     {
@@ -1008,7 +1008,7 @@ namespace UValueCalculator.Classes
                     }
                     else if (RoofType == RoofTypes.FlatRoofTaperedInsulationLayer)
                     {
-                        SetAirLevel();
+                        CalculateAirDeltaU();
                         CalculateFixingDeltaUF();
 
                         // The tapered result replaces UValue only when HasTaperedInsulation is set
@@ -1070,7 +1070,7 @@ namespace UValueCalculator.Classes
                     // =======================================================
                     // 4) Other corrections
                     // =======================================================
-                    SetAirLevel();
+                    CalculateAirDeltaU();
                     CalculateFixingDeltaUF();
                     CalculateTilesDeltaU();
                     CalculateFixingDeltaUB();
@@ -1159,7 +1159,7 @@ namespace UValueCalculator.Classes
         /// (Multiplies the air-gap factor by (R_airLayer/R_total)^2.)
         /// </summary>
 
-        private void SetAirLevel()
+        private void CalculateAirDeltaU()
         {
             // An AirLayer index outside Elements disables the air correction for every roof type,
             // including the twin-skin tables below.
@@ -1170,57 +1170,54 @@ namespace UValueCalculator.Classes
             }
 
             // Define air-gap factor based on user-selected level
-            double U;
             if (RoofType == RoofTypes.TwinSkinMetalPanelSpacerSystem)
             {
                 // For twin-skin roofs the air correction is a fixed table value chosen by
                 // AirLevel, with no dependence on layer resistances. Any AirLevel outside 0–2
                 // gives 0.
-                U = AirLevel switch
+                AirDeltaU = AirLevel switch
                 {
                     0 => 0,
                     1 => 0.0095,
                     2 => 0.038,
                     _ => 0
                 };
-                AirDeltaU = U;
                 AirDeltaU = Math.Round(AirDeltaU, 5);
                 return;
             }
             else if (RoofType == RoofTypes.TwinSkinMetalPanelBracketSystem)
             {
-                U = AirLevel switch
+                AirDeltaU = AirLevel switch
                 {
                     0 => 0,       // <=3 mm
                     1 => 0.0094,     // <=6 mm
                     2 => 0.0376,     // <50 mm or more
                     _ => 0
                 };
-                AirDeltaU = U;
                 AirDeltaU = Math.Round(AirDeltaU, 5);
                 return;
             }
 
             // 1) Determine R of the air layer
-            double rLower = Elements[AirLayer].ThermalResistance;
+            double airLayerResistance = Elements[AirLayer].ThermalResistance;
 
             // 2) Total of surface resistances + sum of all layers
-            double uninsulatedResistance = InternalSurfaceResistance + ExternalSurfaceResistance;
+            double totalResistance = InternalSurfaceResistance + ExternalSurfaceResistance;
             // Sums every layer plus both surface resistances, independently of
             // TotalThermalResistance.
             foreach (var e in Elements)
             {
-                uninsulatedResistance += e.ThermalResistance;
+                totalResistance += e.ThermalResistance;
             }
 
-            if (uninsulatedResistance <= 0 || rLower <= 0)
+            if (totalResistance <= 0 || airLayerResistance <= 0)
             {
                 AirDeltaU = 0;
                 return;
             }
 
-            // 3) Fraction = (rLower / totalR)^2
-            double fraction = Math.Pow(rLower / uninsulatedResistance, 2);
+            // 3) Fraction = (airLayerResistance / totalR)^2
+            double fraction = Math.Pow(airLayerResistance / totalResistance, 2);
 
             // 4) airGapFactor from chosen AirLevel (0=none, 1=unventilated, 2=vented)
             double airGapFactor = AirLevel switch
@@ -1238,11 +1235,11 @@ namespace UValueCalculator.Classes
             // --- Absolute U-value Condition (TableValues) ---
 
             // U-value from the total thermal resistance
-            double uWithAir = 1 / TotalThermalResistance;
+            double baseUValue = 1 / TotalThermalResistance;
 
             // This condition checks if the change in U-value is less than 3% of the total U-value.
             // If so, the result is considered too small to be significant and is set to 0.
-            if (AirDeltaU < 0.03 * uWithAir)
+            if (AirDeltaU < 0.03 * baseUValue)
             {
                 AirDeltaU = 0;
             }
@@ -1265,18 +1262,16 @@ namespace UValueCalculator.Classes
 
             // Fixing_Layer indexes Elements directly. The bounds check above keeps it inside the
             // list.
-            var UFInsu = Elements[Fixing_Layer]; // The insulation layer containing the fixings
+            var insulationLayer = Elements[Fixing_Layer]; // The insulation layer containing the fixings
             double nFixings = RoofNumFixing;                    // “n” fixings
             // The input is in mm². Dividing by 1e6 converts it to m².
             double fixingCrossSecM2 = RoofCrossSection / 1e6; // e.g. 32 => 32 mm² => 0.000032 m²
-            double fixingLambdaWm_1K_1 = FixingLambdaF;             // W/mK
-            double insuThkM = UFInsu.Thickness / 1000.0;      // mm => m
-            double insuLambda = UFInsu.ThermalConductivity;   // Layer’s own conductivity
-
-            double tLayerM = insuThkM; // thickness in same mm=>m basis (if we do (RemovedInsu/ThkM))
+            double fixingLambda = FixingLambdaF;             // W/mK
+            double insuThkM = insulationLayer.Thickness / 1000.0;      // mm => m
+            double insuLambda = insulationLayer.ThermalConductivity;   // Layer’s own conductivity
 
             // Avoid zero or negative
-            if (insuLambda <= 0 || insuThkM <= 0 || tLayerM <= 0)
+            if (insuLambda <= 0 || insuThkM <= 0)
                 return;
 
             // (Resist. of insu layer) in m²·K/W
@@ -1284,7 +1279,7 @@ namespace UValueCalculator.Classes
 
             // The factor: Fr_L * n * λf * ( A_fixing / Tlayer_in_m ) * ( (R_fixing_layer/R_total)^2 )
             // "0.75" is Fr_L
-            double part1 = 0.75 * nFixings * fixingLambdaWm_1K_1 * fixingCrossSecM2 / tLayerM;
+            double part1 = 0.75 * nFixings * fixingLambda * fixingCrossSecM2 / insuThkM;
             // This uses the layer's thickness/λ rather than its ThermalResistance property, and
             // squares its share of the total resistance.
             double fraction = Math.Pow(rInsuLayer / TotalThermalResistance, 2);
@@ -1350,11 +1345,11 @@ namespace UValueCalculator.Classes
 
             // TotalThermalResistance is not checked here. At zero, the fraction and the division
             // give NaN or infinity, not an exception.
-            double st = TotalThermalResistance;
+            double totalResistance = TotalThermalResistance;
 
             // Suppose the fix passes through the "Brackets_Layer"
-            var insu = Elements[Brackets_Layer];
-            double R_fix_layer = insu.ThermalResistance;
+            var bracketLayer = Elements[Brackets_Layer];
+            double R_fix_layer = bracketLayer.ThermalResistance;
 
             // Unit conversions
             double fixAreaM2 = RoofCrossSectionB / 1e6;  // e.g. mm² => m²
@@ -1362,10 +1357,10 @@ namespace UValueCalculator.Classes
             double lambdaF = FixingLambdaB;        // W/mK
 
             // fraction^2
-            double fraction = Math.Pow(R_fix_layer / st, 2);
+            double fraction = Math.Pow(R_fix_layer / totalResistance, 2);
 
             // Factor 0.8 from the "FrR_B" logic
-            DeltaLambdaB = 0.8 * nFix * lambdaF * fixAreaM2 * fraction / st;
+            DeltaLambdaB = 0.8 * nFix * lambdaF * fixAreaM2 * fraction / totalResistance;
 
             DeltaLambdaB = Math.Round(DeltaLambdaB, 4);
         }
@@ -1449,10 +1444,10 @@ namespace UValueCalculator.Classes
             double fraction = (0.05 / spacing) * 0.5;
 
             // 8) final = (1 - fraction)*uBasic + fraction*psi
-            double sUfinal = (1.0 - fraction) * uBasic + fraction * psi;
+            double spacerUValue = (1.0 - fraction) * uBasic + fraction * psi;
 
             // store in DeltaSpacer, then round
-            DeltaSpacer = Math.Round(sUfinal, 4);
+            DeltaSpacer = Math.Round(spacerUValue, 4);
             return DeltaSpacer;
           
 
@@ -1485,9 +1480,9 @@ namespace UValueCalculator.Classes
             if (FactorRoofInverted <= 0 || RateRoofInverted <= 0 || Elements == null || Elements.Count <= InvertedLayerNum + 1)
                 return;
 
-            double layerAboveIndex = Elements[InvertedLayerNum + 1].ThermalResistance;
+            double layerAboveResistance = Elements[InvertedLayerNum + 1].ThermalResistance;
             double total = TotalThermalResistance;
-            double ratio = layerAboveIndex / total;
+            double ratio = layerAboveResistance / total;
             DeltaInverted = RateRoofInverted * FactorRoofInverted * Math.Pow(ratio, 2);
 
             DeltaInverted = Math.Round(DeltaInverted, 4);
@@ -1551,8 +1546,8 @@ namespace UValueCalculator.Classes
             //   => the "2*psiYv" is for top and bottom flanges
             //   => the "psi0*(depth/R_upper)" is for web
 
-            double fromT = Beamspacing;      // mm
-            double toT = BeamDepth;        // mm
+            double beamSpacing = Beamspacing;      // mm
+            double beamDepth = BeamDepth;        // mm
             double psiYV = OffGroundJoistFlange50 ? 50.0 : 80.0;
             const double psi0 = 1.2;
 
@@ -1561,7 +1556,7 @@ namespace UValueCalculator.Classes
 
             // Spacing and depth are in mm, so the result scales as psi divided by the spacing
             // value in mm.
-            double deltaFT = (2.0 * psiYV + psi0 * toT / RFlange) / fromT;
+            double deltaFT = (2.0 * psiYV + psi0 * beamDepth / RFlange) / beamSpacing;
 
             // Clamp and round
             deltaFT = Math.Max(0, Math.Min(deltaFT, 1));

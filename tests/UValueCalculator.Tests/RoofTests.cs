@@ -80,7 +80,7 @@ namespace UValueCalculator.Tests
             double u = 1 / (0.14 + 0.0125 / 0.25 + 0.2 / 0.04);
             Assert.Equal(u + Math.Round(0.01 * (1.8 - u), 4) + 0.003, pitched.UValue, 6);
             SetInput(pitched, "_Pitched", 30.0);
-            SetInput(pitched, "_RSpacelayer", 2.0);
+            SetInput(pitched, "_RoofSpacelayer", 2.0);
             pitched.CalculationUValue();
             Assert.Equal(0.01 * (1.8 - pitched.DeltaPitched), pitched.DelatLoftFraction, 4);
 
