@@ -150,7 +150,6 @@ public class BaseCalculation : INotifyPropertyChanged
     }
     /// <summary>
     /// Check if an element should be treated as bridged based on all aspects
-    /// This follows C# best practices by centralizing business logic
     /// </summary>
     private bool IsEffectivelyBridged(UElement? element)
     {
@@ -192,24 +191,24 @@ public class BaseCalculation : INotifyPropertyChanged
 
         // Layers are collected here in order until the first well-ventilated air layer; that layer
         // is kept and everything after it is dropped from both thickness and resistance.
-        List<UElement> totalRes = new List<UElement>();
-        bool doVentilation = false;
+        List<UElement> countedLayers = new List<UElement>();
+        bool ventilatedLayerReached = false;
         foreach (var element in Elements.Where(e => e != null))
         {
-            // Once doVentilation is set the loop keeps running but adds nothing, so later layers
-            // never reach totalRes or TotalThickness.
-            if (!doVentilation)
+            // Once ventilatedLayerReached is set the loop keeps running but adds nothing, so later
+            // layers never reach countedLayers or TotalThickness.
+            if (!ventilatedLayerReached)
             {
                 TotalThickness += element.Thickness;
                 if (element.IsAirLayer && !string.IsNullOrEmpty(element.AirVentilation) &&
                     element.AirVentilation.Contains("Well"))
                 {
-                    doVentilation = true;
-                    totalRes.Add(element);
+                    ventilatedLayerReached = true;
+                    countedLayers.Add(element);
                     // The substitute layer takes the internal surface resistance value, so beyond
                     // a well-ventilated cavity the outer surface counts as if it were an internal
                     // one.
-                    var fakeRse = new UElement()
+                    var substituteExternalSurface = new UElement()
                     {
                         Name = "External Surface (Substitute)",
                         Category = "ESA",
@@ -218,15 +217,15 @@ public class BaseCalculation : INotifyPropertyChanged
                         IsBridged = false
                     }; //substitute external surface resistance since it doesn't count into ventilated layer
 
-                    totalRes.Add(fakeRse);
+                    countedLayers.Add(substituteExternalSurface);
                 }
                 else
                 {
-                    totalRes.Add(element);
+                    countedLayers.Add(element);
                 }
             }
         }
-        foreach (var element in totalRes)
+        foreach (var element in countedLayers)
         {
             TotalThermalResistance += element.ThermalResistance;
         }
@@ -238,7 +237,7 @@ public class BaseCalculation : INotifyPropertyChanged
         // 2. Then calculate R' upper and lower (for bridged areas)
 
         // Count how many items are bridged
-        int itemsBridged = totalRes.Count(element => IsEffectivelyBridged(element));
+        int itemsBridged = countedLayers.Count(element => IsEffectivelyBridged(element));
 
         // Only calculate U2 if we have bridged items
         if (itemsBridged > 0)
@@ -261,7 +260,7 @@ public class BaseCalculation : INotifyPropertyChanged
                 // built above as long as IsEffectivelyBridged gives the same answer on every pass.
                 int itemIndex = -1;
 
-                foreach (var element in totalRes)
+                foreach (var element in countedLayers)
                 {
                     if (IsEffectivelyBridged(element))
                     {
@@ -292,7 +291,7 @@ public class BaseCalculation : INotifyPropertyChanged
             RUpper = 1 / rValues.Sum(v => v.F / v.Resistances.Sum());
 
             double sumResistanceLower = 0;
-            foreach (var element in totalRes)
+            foreach (var element in countedLayers)
             {
                 if (IsEffectivelyBridged(element))
                 {
@@ -310,8 +309,8 @@ public class BaseCalculation : INotifyPropertyChanged
         else
         {
             // No bridged items - both R' upper and lower equal total resistance
-            RUpper = totalRes.Sum(element => element.ThermalResistance);
-            RLower = totalRes.Sum(element => element.ThermalResistance);
+            RUpper = countedLayers.Sum(element => element.ThermalResistance);
+            RLower = countedLayers.Sum(element => element.ThermalResistance);
         }
 
 
@@ -327,8 +326,8 @@ public class BaseCalculation : INotifyPropertyChanged
         if (TotalThermalResistance > 0)
         {
             // Use the mean of R' upper and R' lower for the UValue
-            var lowBounds = (RUpper + RLower) / 2;
-            UValue = 1 / lowBounds;
+            var meanResistance = (RUpper + RLower) / 2;
+            UValue = 1 / meanResistance;
         }
         else
         {
@@ -343,8 +342,8 @@ public class BaseCalculation : INotifyPropertyChanged
     public void CalculateTotalHeatCapacity()
     {
         TotalHeatCapacity = 0;
-        double currentCalcThickness = 0;
-        bool CalcElementTemp = false;
+        double countedThickness = 0;
+        bool stopCounting = false;
 
         if (Elements is null) { return; }
 
@@ -354,7 +353,7 @@ public class BaseCalculation : INotifyPropertyChanged
             {
                 // Once the 100 mm depth or the half-thickness point is reached, the next non-null
                 // element ends the loop.
-                if (CalcElementTemp)
+                if (stopCounting)
                 {
                     break;
                 }
@@ -367,23 +366,23 @@ public class BaseCalculation : INotifyPropertyChanged
                 var thickness = el.Thickness;
                 // Counting is capped at 100 in total thickness units (divided by 1000 below, so
                 // presumably mm). A 150 layer arriving at depth 0 contributes only 100.
-                var remainingThickness = 100 - currentCalcThickness;
+                var remainingThickness = 100 - countedThickness;
                 if (thickness > remainingThickness)
                 {
                     thickness = remainingThickness;
-                    CalcElementTemp = true;
+                    stopCounting = true;
                 }
                 // Thickness is in mm converted to m, multiplied by density and by HeatFlow divided
                 // by 1000. For example 100 mm, 1000 and 1000 give 0.1 × 1000 × 1 = 100.
                 var thicknessFactor = thickness / 1000 * el.Density * (el.HeatFlow / 1000);
 
                 TotalHeatCapacity += thicknessFactor;
-                currentCalcThickness += thickness;
+                countedThickness += thickness;
 
                 // Stop at midpoint of element
-                if (currentCalcThickness >= TotalThickness / 2)
+                if (countedThickness >= TotalThickness / 2)
                 {
-                    CalcElementTemp = true;
+                    stopCounting = true;
                 }
             }
         }

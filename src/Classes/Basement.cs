@@ -345,10 +345,10 @@ public class Basement : BaseCalculation, INotifyPropertyChanged
         var areaFloor = area;
         var areaWall = peri * depth;
 
-        var insulationThk = (WallThickness / 1000);
+        var wallThickness = (WallThickness / 1000);
         // Equivalent ground thickness: λ times the layer resistance plus wall thickness in metres.
         // λ 2.0, R 2.5 and 300 mm give 5.3 m.
-        var zDash = lambda * TotalThermalResistance + insulationThk;
+        var zDash = lambda * TotalThermalResistance + wallThickness;
 
         //if we're dealing with a Heated Basement Type
         if (BasementType == BasementTypes.Heated)
@@ -374,8 +374,8 @@ public class Basement : BaseCalculation, INotifyPropertyChanged
             {
                 // This reads UValue as set by base.CalculationUValue, so it must run before UValue
                 // is overwritten at the end of the heated branch.
-                var UWall = 1 / UValue - 0.13; // 0.13 is the Rsi for walls
-                var rSurface = lambda * (0.17 + UWall);
+                var wallResistance = 1 / UValue - 0.13; // 0.13 is the Rsi for walls
+                var rSurface = lambda * (0.17 + wallResistance);
                 // The larger of the two widths is used so a very well insulated wall does not
                 // shrink the correction term.
                 var adjustEffectiveWidth = Math.Max(rSurface, zDash); // in case of walls with very low U-values
@@ -430,10 +430,10 @@ public class Basement : BaseCalculation, INotifyPropertyChanged
 
         // Use stored geometry/property values
         double areaF = FloorArea;
-        double ePerm = ExposedPerimeter;
+        double perimeter = ExposedPerimeter;
         double depth = AveDepth;
 
-        double B_ = areaF / (0.5 * ePerm);    // Characteristic dimension
+        double bDash = areaF / (0.5 * perimeter);    // Characteristic dimension
         var lambdaG = LambdaGround;   // Thermal conductivity of ground (W/m·K)
         double thermalResFloor = ThermalResistanceFloor;
         // With a zero WeightedAverageResistance this is infinity, which the 1e-12 guard further
@@ -449,36 +449,36 @@ public class Basement : BaseCalculation, INotifyPropertyChanged
         // When no wall resistance is given, the layer total stands in for it.
         if ((r <= 0) && (TotalThermalResistance > 0)) r = TotalThermalResistance;
 
-        double uGround = lambdaG * (rsi + r + re);
+        double wallWidth = lambdaG * (rsi + r + re);
         double ground;
 
         // Check the B' dimension
-        if (z + 0.5 * depth < B_)
+        if (z + 0.5 * depth < bDash)
         {
-            double Ufd = (2 * lambdaG / Math.PI / B_) * Math.Log(Math.PI * B_ / (z + 0.5 * depth) + 1);
+            double Ufd = (2 * lambdaG / Math.PI / bDash) * Math.Log(Math.PI * bDash / (z + 0.5 * depth) + 1);
             ground = Ufd * areaF; // Ufa
         }
         else
         {
-            double Ufg = lambdaG / (0.457 * B_ + z + 0.5 * depth);
+            double Ufg = lambdaG / (0.457 * bDash + z + 0.5 * depth);
              ground = Ufg * areaF; // Ufa
         }
 
-        double @wall = Math.Max(uGround, z);
+        double effectiveWidth = Math.Max(wallWidth, z);
 
-        // Wall ground term. The logarithm uses uGround (λ·R sum) as the width, which must be
+        // Wall ground term. The logarithm uses wallWidth (λ·R sum) as the width, which must be
         // positive or the log diverges.
-        double equation1 = (2 * lambdaG / Math.PI / depth) * (1 + 0.5 * @wall / (depth + @wall)) * Math.Log(1 + depth / uGround);
+        double wallGroundU = (2 * lambdaG / Math.PI / depth) * (1 + 0.5 * effectiveWidth / (depth + effectiveWidth)) * Math.Log(1 + depth / wallWidth);
 
         double volume = areaF * depth;
-        double walls = equation1 * (depth * ePerm);                    // Uwa
+        double walls = wallGroundU * (depth * perimeter);                    // Uwa
         // The wall above ground: its U-value times floor height times perimeter. Floor height is
         // floored at 0.001.
-        double floors = UValueWallAboveGround * (Math.Max(0.001, FloorHeight) * ePerm);  // h P Uw
+        double aboveGround = UValueWallAboveGround * (Math.Max(0.001, FloorHeight) * perimeter);  // h P Uw
         // Ventilation heat loss is 0.33·n·V. 100 m² × 2 m at n 0.3 gives 0.33 × 0.3 × 200 = 19.8.
         double vent = 0.33 * airChanges * volume;                      // 0.33 n V
 
-        var total = ground + walls + floors + vent;
+        var total = ground + walls + aboveGround + vent;
         if (total <= 0)
         {
             return 0;

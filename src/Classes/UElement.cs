@@ -83,14 +83,14 @@ namespace UValueCalculator.Classes
             }
         }
 
-        private string _desc = string.Empty;
+        private string _description = string.Empty;
         public string Description
         {
-            get { return _desc; }
+            get { return _description; }
             set
             {
-                if (value == _desc) return;
-                _desc = value;
+                if (value == _description) return;
+                _description = value;
                 OnPropertyChanged();
             }
         }
@@ -425,8 +425,7 @@ namespace UValueCalculator.Classes
 
                         if (totalArea > 0)
                         {
-                            double calculatedBridgePortion = (totalArea - paneArea) / totalArea;
-                            BridgePortion = calculatedBridgePortion;
+                            BridgePortion = (totalArea - paneArea) / totalArea;
                         }
                     }
                 }

@@ -887,12 +887,9 @@ namespace UValueCalculator.Classes
 
                         double Ufix = Math.Round(DeltaUFixing, 3);
 
-                        double Urep;
-
                         if (SuspenedSteelJoistHeldOFF)//suspened solid
                         {
-                            Urep = Uj + Ufix;
-                            UValue = Urep;
+                            UValue = Uj + Ufix;
                         }
                         else
                         { // else suspened insitu
@@ -928,12 +925,11 @@ namespace UValueCalculator.Classes
                         // The upper and lower resistances are blended with DeltaStud as the
                         // weight, so DeltaStud 0.3, RUpper 3 and RLower 2 give 2.3 and U_floor
                         // about 0.435.
-                        double Uj_prime = DeltaStud * RUpper + (1 - DeltaStud) * RLower;
-                        U_floor = 1 / Uj_prime;
+                        double weightedResistance = DeltaStud * RUpper + (1 - DeltaStud) * RLower;
+                        U_floor = 1 / weightedResistance;
                         if (SuspenedSteelJoistHeldOFF)//suspened solid
                         {
-                            var Uspi = U_floor + DeltaUFixing;
-                            UValue = Uspi;
+                            UValue = U_floor + DeltaUFixing;
                         }
                         else
                         { // else suspened insitu
@@ -966,9 +962,9 @@ namespace UValueCalculator.Classes
                         {
                             Uf = 1 / ((RUpper + RLower) / 2);
                             lambda_g = GroundThermalConductivity();
-                            double B_prime3 = 0.04;
-                            if (FloorType == FloorTypes.SuspendedConcreteBeamFloor) B_prime3 = 0.17;
-                            B_prime2 = WallThickness / 1000 + lambda_g * (TotalThermalResistance + B_prime3);
+                            double surfaceResistance = 0.04;
+                            if (FloorType == FloorTypes.SuspendedConcreteBeamFloor) surfaceResistance = 0.17;
+                            B_prime2 = WallThickness / 1000 + lambda_g * (TotalThermalResistance + surfaceResistance);
                             U_ground = CalculateUg(B_prime);
                             B_prime = CharacteristicDimension();
                             U_vent = CalculateVentilationUx(B_prime);
@@ -1079,17 +1075,17 @@ namespace UValueCalculator.Classes
                     return;
                 }
 
-                double d1 = upperLayer.Thickness / 1000; // mm to m
+                double layerThickness = upperLayer.Thickness / 1000; // mm to m
 
-                double d2 = 1.0; // fixing density (pcs/m²)
-                double Az2 = CrossSectionFixing * d2 / 1000000; // mm² to m²
-                double n2 = NumFixing;   // pcs/m²
-                double l2 = LambdaFixing;
+                double fixingDensity = 1.0; // fixing density (pcs/m²)
+                double fixingArea = CrossSectionFixing * fixingDensity / 1000000; // mm² to m²
+                double fixingCount = NumFixing;   // pcs/m²
+                double fixingLambda = LambdaFixing;
 
                 // The correction is 0.53 × n × λ × A / d. For example, 4 fixings per m² with λ 50
                 // and 20 mm² (2e-5 m²) through a 100 mm layer give 0.53 × 4 × 50 × 2e-5 / 0.1 =
                 // 0.0212.
-                double deltaU = 0.53 * n2 * l2 * Az2 * (1 / d1);
+                double deltaU = 0.53 * fixingCount * fixingLambda * fixingArea * (1 / layerThickness);
                 DeltaUFixing = Math.Round(deltaU, 6);
 
             }
