@@ -16,48 +16,48 @@ namespace UValueCalculator.SharedFunctions
         public static double[,] AirSpaceResistances()
         {
             // Row 0 is all zeros and serves as a no air space entry.
-            double[,] x = new double[9, 4];
-            x.SetValue(0.0, 0, 0);
-            x.SetValue(0.0, 0, 1);
-            x.SetValue(0.0, 0, 2);
-            x.SetValue(0.0, 0, 3);
+            double[,] table = new double[9, 4];
+            table.SetValue(0.0, 0, 0);
+            table.SetValue(0.0, 0, 1);
+            table.SetValue(0.0, 0, 2);
+            table.SetValue(0.0, 0, 3);
             // Column 0 is the air-space thickness and columns 1 to 3 are resistances for that
             // thickness; thickness rises from 5 to 300 by row.
-            x.SetValue(5.0, 1, 0);
-            x.SetValue(0.11, 1, 1);
-            x.SetValue(0.11, 1, 2);
-            x.SetValue(0.11, 1, 3);
-            x.SetValue(7.0, 2, 0);
-            x.SetValue(0.13, 2, 1);
-            x.SetValue(0.13, 2, 2);
-            x.SetValue(0.13, 2, 3);
-            x.SetValue(10.0, 3, 0);
-            x.SetValue(0.15, 3, 1);
-            x.SetValue(0.15, 3, 2);
-            x.SetValue(0.15, 3, 3);
+            table.SetValue(5.0, 1, 0);
+            table.SetValue(0.11, 1, 1);
+            table.SetValue(0.11, 1, 2);
+            table.SetValue(0.11, 1, 3);
+            table.SetValue(7.0, 2, 0);
+            table.SetValue(0.13, 2, 1);
+            table.SetValue(0.13, 2, 2);
+            table.SetValue(0.13, 2, 3);
+            table.SetValue(10.0, 3, 0);
+            table.SetValue(0.15, 3, 1);
+            table.SetValue(0.15, 3, 2);
+            table.SetValue(0.15, 3, 3);
             // From 15 onwards the three resistance columns differ; column 1 stays at 0.16 from 15
             // to 300 while column 3 keeps rising to 0.23.
-            x.SetValue(15.0, 4, 0);
-            x.SetValue(0.16, 4, 1);
-            x.SetValue(0.17, 4, 2);
-            x.SetValue(0.17, 4, 3);
-            x.SetValue(25.0, 5, 0);
-            x.SetValue(0.16, 5, 1);
-            x.SetValue(0.18, 5, 2);
-            x.SetValue(0.19, 5, 3);
-            x.SetValue(50.0, 6, 0);
-            x.SetValue(0.16, 6, 1);
-            x.SetValue(0.18, 6, 2);
-            x.SetValue(0.21, 6, 3);
-            x.SetValue(100.0, 7, 0);
-            x.SetValue(0.16, 7, 1);
-            x.SetValue(0.18, 7, 2);
-            x.SetValue(0.22, 7, 3);
-            x.SetValue(300.0, 8, 0);
-            x.SetValue(0.16, 8, 1);
-            x.SetValue(0.18, 8, 2);
-            x.SetValue(0.23, 8, 3);
-            return x;
+            table.SetValue(15.0, 4, 0);
+            table.SetValue(0.16, 4, 1);
+            table.SetValue(0.17, 4, 2);
+            table.SetValue(0.17, 4, 3);
+            table.SetValue(25.0, 5, 0);
+            table.SetValue(0.16, 5, 1);
+            table.SetValue(0.18, 5, 2);
+            table.SetValue(0.19, 5, 3);
+            table.SetValue(50.0, 6, 0);
+            table.SetValue(0.16, 6, 1);
+            table.SetValue(0.18, 6, 2);
+            table.SetValue(0.21, 6, 3);
+            table.SetValue(100.0, 7, 0);
+            table.SetValue(0.16, 7, 1);
+            table.SetValue(0.18, 7, 2);
+            table.SetValue(0.22, 7, 3);
+            table.SetValue(300.0, 8, 0);
+            table.SetValue(0.16, 8, 1);
+            table.SetValue(0.18, 8, 2);
+            table.SetValue(0.23, 8, 3);
+            return table;
         }
 
         /// <summary>
@@ -71,18 +71,18 @@ namespace UValueCalculator.SharedFunctions
         public static double[,] SurfaceResistances()
         {
             // Row 1 holds 0.04 in every column, the same value whatever the column choice.
-            double[,] x = new double[3, 3];
-            x.SetValue(0.1, 0, 0);
-            x.SetValue(0.13, 0, 1);
-            x.SetValue(0.17, 0, 2);
-            x.SetValue(0.04, 1, 0);
-            x.SetValue(0.04, 1, 1);
-            x.SetValue(0.04, 1, 2);
+            double[,] table = new double[3, 3];
+            table.SetValue(0.1, 0, 0);
+            table.SetValue(0.13, 0, 1);
+            table.SetValue(0.17, 0, 2);
+            table.SetValue(0.04, 1, 0);
+            table.SetValue(0.04, 1, 1);
+            table.SetValue(0.04, 1, 2);
             // Row 2 matches row 0 except for a zero first column.
-            x.SetValue(0.0, 2, 0);
-            x.SetValue(0.13, 2, 1);
-            x.SetValue(0.17, 2, 2);
-            return x;
+            table.SetValue(0.0, 2, 0);
+            table.SetValue(0.13, 2, 1);
+            table.SetValue(0.17, 2, 2);
+            return table;
         }
 
         /// <summary>
@@ -98,67 +98,67 @@ namespace UValueCalculator.SharedFunctions
         {
             // All values are stored as strings and must be parsed by callers; name is column 0,
             // numeric properties are columns 1 to 4.
-            string[,] x = new string[11, 5];
+            string[,] table = new string[11, 5];
             // Row 0 is the no bridging entry, with zeros in every numeric column.
-            x.SetValue("None", 0, 0);
-            x.SetValue("0.0", 0, 1);
-            x.SetValue("0.0", 0, 2);
-            x.SetValue("0.0", 0, 3);
-            x.SetValue("0.0", 0, 4);
-            x.SetValue("Softwood (Typical Density 500 kg/m2)", 1, 0);
-            x.SetValue("0.13", 1, 1);
-            x.SetValue("0.0", 1, 2);
-            x.SetValue("0.0", 1, 3);
-            x.SetValue("38.0", 1, 4);
-            x.SetValue("Hardwood (Typical Density 700 kg/m2)", 2, 0);
-            x.SetValue("0.18", 2, 1);
-            x.SetValue("0.0", 2, 2);
-            x.SetValue("0.0", 2, 3);
-            x.SetValue("38.0", 2, 4);
-            x.SetValue("Mortar (Outer Leaves)", 3, 0);
-            x.SetValue("0.94", 3, 1);
-            x.SetValue("1750", 3, 2);
-            x.SetValue("0.0", 3, 3);
-            x.SetValue("10.0", 3, 4);
-            x.SetValue("Mortar (Inner Leaves)", 4, 0);
-            x.SetValue("0.88", 4, 1);
-            x.SetValue("1750", 4, 2);
-            x.SetValue("0.0", 4, 3);
-            x.SetValue("10.0", 4, 4);
-            x.SetValue("Steel Studs", 5, 0);
-            x.SetValue("0.0", 5, 1);
-            x.SetValue("0.0", 5, 2);
-            x.SetValue("0.0", 5, 3);
+            table.SetValue("None", 0, 0);
+            table.SetValue("0.0", 0, 1);
+            table.SetValue("0.0", 0, 2);
+            table.SetValue("0.0", 0, 3);
+            table.SetValue("0.0", 0, 4);
+            table.SetValue("Softwood (Typical Density 500 kg/m2)", 1, 0);
+            table.SetValue("0.13", 1, 1);
+            table.SetValue("0.0", 1, 2);
+            table.SetValue("0.0", 1, 3);
+            table.SetValue("38.0", 1, 4);
+            table.SetValue("Hardwood (Typical Density 700 kg/m2)", 2, 0);
+            table.SetValue("0.18", 2, 1);
+            table.SetValue("0.0", 2, 2);
+            table.SetValue("0.0", 2, 3);
+            table.SetValue("38.0", 2, 4);
+            table.SetValue("Mortar (Outer Leaves)", 3, 0);
+            table.SetValue("0.94", 3, 1);
+            table.SetValue("1750", 3, 2);
+            table.SetValue("0.0", 3, 3);
+            table.SetValue("10.0", 3, 4);
+            table.SetValue("Mortar (Inner Leaves)", 4, 0);
+            table.SetValue("0.88", 4, 1);
+            table.SetValue("1750", 4, 2);
+            table.SetValue("0.0", 4, 3);
+            table.SetValue("10.0", 4, 4);
+            table.SetValue("Steel Studs", 5, 0);
+            table.SetValue("0.0", 5, 1);
+            table.SetValue("0.0", 5, 2);
+            table.SetValue("0.0", 5, 3);
             // Metal rows use "0" rather than "0.0" in column 4; both parse to zero.
-            x.SetValue("0", 5, 4);
-            x.SetValue("Mild Steel", 6, 0);
-            x.SetValue("50.0", 6, 1);
-            x.SetValue("0.0", 6, 2);
-            x.SetValue("0.0", 6, 3);
-            x.SetValue("0", 6, 4);
-            x.SetValue("Stainless Steel", 7, 0);
-            x.SetValue("17.0", 7, 1);
-            x.SetValue("0.0", 7, 2);
-            x.SetValue("0.0", 7, 3);
-            x.SetValue("0", 7, 4);
-            x.SetValue("Aluminium", 8, 0);
-            x.SetValue("160.0", 8, 1);
-            x.SetValue("0.0", 8, 2);
-            x.SetValue("0.0", 8, 3);
-            x.SetValue("0", 8, 4);
-            x.SetValue("Plaster Dabs", 9, 0);
-            x.SetValue("0.43", 9, 1);
-            x.SetValue("0.0", 9, 2);
-            x.SetValue("0.03488", 9, 3);
-            x.SetValue("25.0", 9, 4);
+            table.SetValue("0", 5, 4);
+            table.SetValue("Mild Steel", 6, 0);
+            table.SetValue("50.0", 6, 1);
+            table.SetValue("0.0", 6, 2);
+            table.SetValue("0.0", 6, 3);
+            table.SetValue("0", 6, 4);
+            table.SetValue("Stainless Steel", 7, 0);
+            table.SetValue("17.0", 7, 1);
+            table.SetValue("0.0", 7, 2);
+            table.SetValue("0.0", 7, 3);
+            table.SetValue("0", 7, 4);
+            table.SetValue("Aluminium", 8, 0);
+            table.SetValue("160.0", 8, 1);
+            table.SetValue("0.0", 8, 2);
+            table.SetValue("0.0", 8, 3);
+            table.SetValue("0", 8, 4);
+            table.SetValue("Plaster Dabs", 9, 0);
+            table.SetValue("0.43", 9, 1);
+            table.SetValue("0.0", 9, 2);
+            table.SetValue("0.03488", 9, 3);
+            table.SetValue("25.0", 9, 4);
             // This name ends with a trailing space, so exact string comparison against "Concrete"
             // will not match it.
-            x.SetValue("Concrete ", 10, 0);
-            x.SetValue("1.13", 10, 1);
-            x.SetValue("2400", 10, 2);
-            x.SetValue("0.0", 10, 3);
-            x.SetValue("0.0", 10, 4);
-            return x;
+            table.SetValue("Concrete ", 10, 0);
+            table.SetValue("1.13", 10, 1);
+            table.SetValue("2400", 10, 2);
+            table.SetValue("0.0", 10, 3);
+            table.SetValue("0.0", 10, 4);
+            return table;
         }
     }
 }

@@ -131,14 +131,14 @@ namespace UValueCalculator.Classes.BasElemenets
         private void ManageElement(ElementConfig config)
         {
             var uInfo = CurrentData.Instance.SelectedUinfo;
-            var walls = uInfo?.Basement;
-            if (walls == null || uInfo == null) return;
+            var basement = uInfo?.Basement;
+            if (basement == null || uInfo == null) return;
 
             uInfo.DoCalcNow = false;
 
             // Elements are matched by exact, case-sensitive name, so "Plasterboard" and
             // "plasterboard-" are separate layers.
-            bool elementExists = walls.Elements.Any(el => el.Name == config.Name);
+            bool elementExists = basement.Elements.Any(el => el.Name == config.Name);
 
             bool isHeated = uInfo.Type == "Heated";
 
@@ -147,26 +147,26 @@ namespace UValueCalculator.Classes.BasElemenets
             {
                 // A heated basement takes every layer not marked unheated whose wall or floor
                 // requirement is met. An unheated basement takes only the unheated layers.
-                bool addWall = (isHeated && !config.IsUnheated &&
-                               (!config.RequiresIncludeWalls || walls.IncludeWalls) &&
-                               (!config.RequiresIncludeFloor || walls.IncludeFloor)) ||
+                bool addLayer = (isHeated && !config.IsUnheated &&
+                               (!config.RequiresIncludeWalls || basement.IncludeWalls) &&
+                               (!config.RequiresIncludeFloor || basement.IncludeFloor)) ||
                                (!isHeated && config.IsUnheated);
 
-                if (addWall && !elementExists)
+                if (addLayer && !elementExists)
                 {
-                    walls.Elements.Add(Add_Element(config.AddParameters));
+                    basement.Elements.Add(Add_Element(config.AddParameters));
                     return;
                 }
 
                 // isHeated == IsUnheated catches both mismatches: a heated basement holding a
                 // heated-only layer, or an unheated one holding a heated layer.
-                bool removeWall = isHeated == config.IsUnheated ||
-                                  (isHeated && config.RequiresIncludeWalls && !walls.IncludeWalls) ||
-                                  (isHeated && config.RequiresIncludeFloor && !walls.IncludeFloor);
-                if (removeWall && elementExists)
+                bool removeLayer = isHeated == config.IsUnheated ||
+                                  (isHeated && config.RequiresIncludeWalls && !basement.IncludeWalls) ||
+                                  (isHeated && config.RequiresIncludeFloor && !basement.IncludeFloor);
+                if (removeLayer && elementExists)
                 {
-                    var elementToRemove = walls.Elements.FirstOrDefault(el => el.Name == config.Name);
-                    if (elementToRemove != null) walls.Elements.Remove(elementToRemove);
+                    var elementToRemove = basement.Elements.FirstOrDefault(el => el.Name == config.Name);
+                    if (elementToRemove != null) basement.Elements.Remove(elementToRemove);
                 }
             }
         }

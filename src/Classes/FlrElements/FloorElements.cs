@@ -21,22 +21,22 @@ namespace UValueCalculator.Classes.FlrElements
         {
             // With "as", a Floor of another type gives null and ends the call quietly, not with an
             // exception.
-            var floorMod = CurrentData.Instance.SelectedUinfo?.Floor as UFloor;
+            var floor = CurrentData.Instance.SelectedUinfo?.Floor as UFloor;
             var currentUinfo = CurrentData.Instance.SelectedUinfo;
-            if (floorMod == null || currentUinfo == null) return;
+            if (floor == null || currentUinfo == null) return;
 
             // Unlike the roof version, the flag is cleared only after both null checks have
             // passed.
             currentUinfo.DoCalcNow = false;
 
             // Remove all elements except External and Internal Surface Resistance
-            for (int i = floorMod.Elements.Count - 1; i >= 0; i--)
+            for (int i = floor.Elements.Count - 1; i >= 0; i--)
             {
-                string name = floorMod.Elements[i].Name;
+                string name = floor.Elements[i].Name;
                 // The loop runs backwards so that removals do not skip entries. Only exact surface
                 // layer names survive.
                 if (name != "External Surface Resistance" && name != "Internal Surface Resistance")
-                    floorMod.Elements.RemoveAt(i);
+                    floor.Elements.RemoveAt(i);
             }
 
             // The layer values follow R = d / 1000 / lambda. For example, "insulation" at 80 mm
@@ -154,22 +154,22 @@ namespace UValueCalculator.Classes.FlrElements
                 // layer whose name is already in the list is not added again. The table order sets
                 // the layer order.
                 if (currentUinfo.UseDefault && config.ApplicableTypes.Contains(currentUinfo.Type) &&
-                    !floorMod.Elements.Any(el => el.Name == config.Name))
+                    !floor.Elements.Any(el => el.Name == config.Name))
                 {
                     // Layers keep the empty category from the table; only the roof version writes
                     // the type into Category.
-                    floorMod.Elements.Add(config.AddParams());
+                    floor.Elements.Add(config.CreateElement());
                 }
             }
 
             // Move External Surface Resistance to last position
-            var extSurface = floorMod.Elements.FirstOrDefault(e => e.Name == "External Surface Resistance");
+            var extSurface = floor.Elements.FirstOrDefault(e => e.Name == "External Surface Resistance");
             // The external surface layer is moved to the end only when it exists and is not
             // already last. The same instance is moved, so its values are kept.
-            if (extSurface != null && floorMod.Elements.IndexOf(extSurface) != floorMod.Elements.Count - 1)
+            if (extSurface != null && floor.Elements.IndexOf(extSurface) != floor.Elements.Count - 1)
             {
-                floorMod.Elements.Remove(extSurface);
-                floorMod.Elements.Add(extSurface);
+                floor.Elements.Remove(extSurface);
+                floor.Elements.Add(extSurface);
             }
         }
 
@@ -196,13 +196,13 @@ namespace UValueCalculator.Classes.FlrElements
         {
             public string Name { get; }
             public List<string> ApplicableTypes { get; }
-            public Func<UElement> AddParams { get; }
+            public Func<UElement> CreateElement { get; }
 
-            public ElementConfig(string name, List<string> applicableTypes, Func<UElement> addParams)
+            public ElementConfig(string name, List<string> applicableTypes, Func<UElement> createElement)
             {
                 Name = name;
                 ApplicableTypes = applicableTypes;
-                AddParams = addParams;
+                CreateElement = createElement;
             }
         }
     }

@@ -205,7 +205,7 @@ namespace UValueCalculator.Classes.RoofElements
                 {
                     // Invoking the factory here, not when the table is built, means each layer
                     // added is a new instance.
-                    var element = config.AddParams();
+                    var element = config.CreateElement();
                     // The table entries have an empty category; they take the entry's type so each
                     // layer is tagged with the construction it came from.
                     element.Category = uInfo.Type;
@@ -236,13 +236,13 @@ namespace UValueCalculator.Classes.RoofElements
         {
             public string Name { get; }
             public List<string> ApplicableTypes { get; }
-            public Func<UElement> AddParams { get; }
+            public Func<UElement> CreateElement { get; }
 
-            public ElementConfig(string name, List<string> applicableTypes, Func<UElement> addParams)
+            public ElementConfig(string name, List<string> applicableTypes, Func<UElement> createElement)
             {
                 Name = name;
                 ApplicableTypes = applicableTypes;
-                AddParams = addParams;
+                CreateElement = createElement;
             }
         }
     }
