@@ -543,7 +543,7 @@ namespace UValueCalculator.ViewModels
 
             // Suspend list change events during fixed-layer management to avoid
             // multiple recalculations when items are added/removed/moved.
-            bool wasSuspended = Floor.Elements.RaiseListChangedEvents;
+            bool previousState = Floor.Elements.RaiseListChangedEvents;
             Floor.Elements.RaiseListChangedEvents = false;
             try
             {
@@ -559,22 +559,22 @@ namespace UValueCalculator.ViewModels
 
                 // --- Internal Surface Resistance (ISA) ---
                 double internalR = 0.17;
-                var intLayer2 = Floor.Elements.FirstOrDefault(e => e.Name == "Internal Surface Resistance");
-                if (intLayer2 == null)
+                var internalLayer = Floor.Elements.FirstOrDefault(e => e.Name == "Internal Surface Resistance");
+                if (internalLayer == null)
                 {
-                    intLayer2 = new UElement { Name = "Internal Surface Resistance", Category = "ISA", ThermalResistance = internalR, IsSurfaceLayer = true };
-                    Floor.Elements.Insert(0, intLayer2);
+                    internalLayer = new UElement { Name = "Internal Surface Resistance", Category = "ISA", ThermalResistance = internalR, IsSurfaceLayer = true };
+                    Floor.Elements.Insert(0, internalLayer);
                 }
                 else
                 {
                     // Moving an existing layer back to the top, rather than recreating it, keeps
                     // the same object. Its subscriptions and any selection stay valid.
-                    if (Floor.Elements.IndexOf(intLayer2) != 0)
+                    if (Floor.Elements.IndexOf(internalLayer) != 0)
                     {
-                        Floor.Elements.Remove(intLayer2);
-                        Floor.Elements.Insert(0, intLayer2);
+                        Floor.Elements.Remove(internalLayer);
+                        Floor.Elements.Insert(0, internalLayer);
                     }
-                    intLayer2.ThermalResistance = internalR;
+                    internalLayer.ThermalResistance = internalR;
                 }
 
                 // --- External Surface Resistance (ESA) ---
@@ -604,30 +604,30 @@ namespace UValueCalculator.ViewModels
                     _isApplyingDefaults = prev;
                 }
 
-                var extLayer2 = Floor.Elements.FirstOrDefault(e => e.Name == "External Surface Resistance");
-                if (extLayer2 == null)
+                var externalLayer = Floor.Elements.FirstOrDefault(e => e.Name == "External Surface Resistance");
+                if (externalLayer == null)
                 {
-                    extLayer2 = new UElement { Name = "External Surface Resistance", Category = "ESA", ThermalResistance = externalR, IsSurfaceLayer = true };
-                    Floor.Elements.Add(extLayer2);
+                    externalLayer = new UElement { Name = "External Surface Resistance", Category = "ESA", ThermalResistance = externalR, IsSurfaceLayer = true };
+                    Floor.Elements.Add(externalLayer);
                 }
                 else
                 {
                     // The external layer must be last. New layers are inserted just before it, and
                     // CanMoveLayerDown relies on that position.
-                    if (Floor.Elements.IndexOf(extLayer2) != Floor.Elements.Count - 1)
+                    if (Floor.Elements.IndexOf(externalLayer) != Floor.Elements.Count - 1)
                     {
-                        Floor.Elements.Remove(extLayer2);
-                        Floor.Elements.Add(extLayer2);
+                        Floor.Elements.Remove(externalLayer);
+                        Floor.Elements.Add(externalLayer);
                     }
-                    extLayer2.ThermalResistance = externalR;
+                    externalLayer.ThermalResistance = externalR;
                 }
             }
             finally
             {
                 // A single ResetBindings replaces the per-item events suppressed above, and it
                 // triggers the rebind in Elements_ListChanged.
-                Floor.Elements.RaiseListChangedEvents = wasSuspended;
-                if (wasSuspended)
+                Floor.Elements.RaiseListChangedEvents = previousState;
+                if (previousState)
                     Floor.Elements.ResetBindings();
 
                 // Runs on every path, including the early returns, unless defaults are being
@@ -837,7 +837,7 @@ namespace UValueCalculator.ViewModels
             Floor.Rse = 0.04;
 
             // Clear existing non-fixed layers
-            bool suspended = Floor.Elements.RaiseListChangedEvents;
+            bool previousState = Floor.Elements.RaiseListChangedEvents;
             Floor.Elements.RaiseListChangedEvents = false;
             try
             {
@@ -848,8 +848,8 @@ namespace UValueCalculator.ViewModels
             {
                 // Restored before the layers are added. Each AddDefaultLayer still raises list
                 // events, and the handler ignores them while the flag is set.
-                Floor.Elements.RaiseListChangedEvents = suspended;
-                if (suspended)
+                Floor.Elements.RaiseListChangedEvents = previousState;
+                if (previousState)
                     Floor.Elements.ResetBindings();
             }
 

@@ -422,13 +422,13 @@ namespace UValueCalculator.ViewModels
             Roof.AirLevel = level;
         }
 
-        private void SetSpacerProperties(string detailType, double lambda, double innerThickness, double separation, double innerThickness2, double outerThickness)
+        private void SetSpacerProperties(string detailType, double lambda, double insulationThickness, double separation, double innerThickness, double outerThickness)
         {
             Roof.SpacerDetailType = detailType;
             Roof.SpacerLambda = lambda;
-            Roof.SpaceInsulationThickness = innerThickness;
+            Roof.SpaceInsulationThickness = insulationThickness;
             Roof.SpacerSeperation = separation;
-            Roof.SpacerInnerThickness = innerThickness2;
+            Roof.SpacerInnerThickness = innerThickness;
             Roof.SpacerOuterThickness = outerThickness;
         }
 
@@ -744,44 +744,44 @@ namespace UValueCalculator.ViewModels
             // This lookup matches on a substring, case-insensitively, while ManageRoofElements
             // matches the exact name. The inserted fallback lands at index 0, and the next
             // ManageRoofElements run moves it to the end.
-            var ext = Roof.Elements.FirstOrDefault(e => e.Name != null && e.Name.IndexOf("External Surface", StringComparison.OrdinalIgnoreCase) >= 0);
-            if (ext == null)
+            var externalSurface = Roof.Elements.FirstOrDefault(e => e.Name != null && e.Name.IndexOf("External Surface", StringComparison.OrdinalIgnoreCase) >= 0);
+            if (externalSurface == null)
             {
-                ext = new UElement { Name = "External Surface Resistance", Category = "Roof", Thickness = 0, ThermalResistance = 0.04 };
-                Roof.Elements.Insert(0, ext);
+                externalSurface = new UElement { Name = "External Surface Resistance", Category = "Roof", Thickness = 0, ThermalResistance = 0.04 };
+                Roof.Elements.Insert(0, externalSurface);
             }
 
             if (Roof.RoofType == URoof.RoofTypes.InternalIntermediateCeiling ||
                 Roof.RoofType == URoof.RoofTypes.StructuralInsulatedPanel ||
                 Roof.RoofType == URoof.RoofTypes.FlatRoofInsulationBetweenSteelBeams)
             {
-                ext.ThermalResistance = 0.1;
+                externalSurface.ThermalResistance = 0.1;
                 Roof.ExternalSurfaceResistance = 0.1;
             }
             else if (Roof.RoofType == URoof.RoofTypes.PitchedRoofInsulatedSlopeFlatCeiling)
             {
-                ext.ThermalResistance = 0.035;
+                externalSurface.ThermalResistance = 0.035;
                 Roof.ExternalSurfaceResistance = 0.035;
             }
             else if (Roof.RoofType == URoof.RoofTypes.PitchedRoofInsulatedCeiling ||
                      Roof.RoofType == URoof.RoofTypes.PitchedRoofInsulatedSlope ||
                      Roof.RoofType == URoof.RoofTypes.FlatRoofInsulationBetweenTimberJoists)
             {
-                ext.ThermalResistance = 0.04;
+                externalSurface.ThermalResistance = 0.04;
                 Roof.ExternalSurfaceResistance = 0.04;
             }
             else
             {
                 // A zero resistance is read as unset and replaced by 0.04. A real value of exactly
                 // 0 cannot be kept here.
-                if (ext.ThermalResistance == 0) ext.ThermalResistance = 0.04;
-                Roof.ExternalSurfaceResistance = ext.ThermalResistance;
+                if (externalSurface.ThermalResistance == 0) externalSurface.ThermalResistance = 0.04;
+                Roof.ExternalSurfaceResistance = externalSurface.ThermalResistance;
             }
-            var intf = Roof.Elements.FirstOrDefault(e => e.Name != null && e.Name.IndexOf("Internal Surface", StringComparison.OrdinalIgnoreCase) >= 0);
-            if (intf == null)
+            var internalSurface = Roof.Elements.FirstOrDefault(e => e.Name != null && e.Name.IndexOf("Internal Surface", StringComparison.OrdinalIgnoreCase) >= 0);
+            if (internalSurface == null)
             {
-                intf = new UElement { Name = "Internal Surface Resistance", Category = "Roof", Thickness = 0, ThermalResistance = 0.10 };
-                Roof.Elements.Add(intf);
+                internalSurface = new UElement { Name = "Internal Surface Resistance", Category = "Roof", Thickness = 0, ThermalResistance = 0.10 };
+                Roof.Elements.Add(internalSurface);
             }
         }
 
