@@ -60,13 +60,12 @@ namespace UValueCalculator.Views
                     MaterialElement item = new MaterialElement();
                     item.Index = indexValue;
                     item.ElementType = parts[1];
-                    double tempD;
                     // The layout of each row is told apart by whether column 3 parses as a number
                     // under the invariant culture. If it does, every field sits one column earlier
                     // than in the name layout.
-                    bool isNewFormat = double.TryParse(parts[3], NumberStyles.Any, CultureInfo.InvariantCulture, out tempD);
+                    bool isNumericLayout = double.TryParse(parts[3], NumberStyles.Any, CultureInfo.InvariantCulture, out _);
 
-                    if (isNewFormat)
+                    if (isNumericLayout)
                     {
                         // OLD/ALT FORMAT: parts[3] is Lambda
                         item.ElementName = parts[0];

@@ -334,8 +334,8 @@ namespace UValueCalculator.Views
 
             // Works only while ItemsSource is a List<MaterialElement>, which both the filter and
             // the sort keep true.
-            var dataView = LvMasterList.ItemsSource as List<MaterialElement>;
-            if (dataView == null) return;
+            var shownMaterials = LvMasterList.ItemsSource as List<MaterialElement>;
+            if (shownMaterials == null) return;
 
             // Reflection runs per item. An unknown property name falls back to sorting by
             // ElementName.
@@ -346,9 +346,9 @@ namespace UValueCalculator.Views
             };
 
             if (direction == ListSortDirection.Ascending)
-                LvMasterList.ItemsSource = dataView.OrderBy(sortKeySelector).ToList();
+                LvMasterList.ItemsSource = shownMaterials.OrderBy(sortKeySelector).ToList();
             else
-                LvMasterList.ItemsSource = dataView.OrderByDescending(sortKeySelector).ToList();
+                LvMasterList.ItemsSource = shownMaterials.OrderByDescending(sortKeySelector).ToList();
         }
 
         /// <summary>
