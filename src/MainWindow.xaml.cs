@@ -390,9 +390,10 @@ public partial class MainWindow : Window
             double u = 0;
             if (sel != null)
             {
-                // Read current UValue directly from the Model.
-                // The ViewModel writes to the Model whenever inputs change (ViewModelBase.Calculate → OnRequestCalculation → Model.CalculationUValue)
-                // Calling RequestCalculation() here causes an infinite loop because it fires PropertyChanged which loops back into UpdateStatusBar synchronously.
+                // Read current UValue directly from the Model, which each view model's Calculate
+                // recalculates whenever inputs change. Calling RequestCalculation() here causes an
+                // infinite loop because it fires PropertyChanged which loops back into
+                // UpdateStatusBar synchronously.
                 u = sel.EntityType switch
                 {
                     UValueInfo.EntityTypes.Wall => sel.Wall?.UValue ?? 0,
@@ -948,7 +949,7 @@ public partial class MainWindow : Window
         // Helper
         System.Windows.Controls.Button CreateBtn(string text, System.Windows.Media.Brush bg, bool isWhite)
         {
-            var b = new System.Windows.Controls.Button
+            return new System.Windows.Controls.Button
             {
                 Content = text,
                 Width = 100,
@@ -960,7 +961,6 @@ public partial class MainWindow : Window
                 Margin = new Thickness(12, 0, 0, 0),
                 FontWeight = FontWeights.SemiBold
             };
-            return b;
         }
 
         if (!isWarningOnly)
@@ -1203,7 +1203,7 @@ public partial class MainWindow : Window
     {
         // Modern Colors
         System.Windows.Media.SolidColorBrush accentBrush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(0, 120, 212)); // Windows Blue
-        System.Windows.Media.SolidColorBrush arrowBrush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(209, 52, 56)); // Windows Red
+        System.Windows.Media.SolidColorBrush cancelBrush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(209, 52, 56)); // Windows Red
 
         Func<string, System.Windows.Media.Brush, bool, System.Windows.Controls.Button> CreateStyledButton = (content, backColor, isWhiteText) =>
         {
@@ -1269,7 +1269,7 @@ public partial class MainWindow : Window
         };
 
         // Cancel (Red)
-        var btnCancel = CreateStyledButton("Cancel", arrowBrush, true); // White text on red
+        var btnCancel = CreateStyledButton("Cancel", cancelBrush, true); // White text on red
         // IsCancel lets Escape close the dialog as a cancel, and IsDefault lets Enter confirm it.
         btnCancel.IsCancel = true;
 
