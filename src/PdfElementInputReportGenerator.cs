@@ -529,7 +529,7 @@ public class PdfElementInputReportGenerator
         
         if (wall.WallTilesNumber > 0)
         {
-            AddWallTilesDetails(document, wall);
+            AddWallTieDetails(document, wall);
         }
     }
 
@@ -929,7 +929,7 @@ private void AddFixingDetails(Document document, UWall wall)
     document.Add(table);
 }
 
-private void AddWallTilesDetails(Document document, UWall wall)
+private void AddWallTieDetails(Document document, UWall wall)
 {
     AddSectionHeader(document, "WALL TILE DETAILS");
     
@@ -1259,11 +1259,11 @@ internal class PdfReportPageEventHelper : PdfPageEventHelper
                         
                         // Center icon in the navy segment right of the gold band
                         float goldEnd = pageWidth * 0.8f;
-                        float blueEnd = pageWidth * 0.2f;
+                        float navyWidth = pageWidth * 0.2f;
                         // Centres the 40pt icon in the right-hand navy strip. On A4 (595pt wide),
                         // goldEnd is 476 and the strip is 119 wide, so iconX = 476 + (119 - 40) /
                         // 2 = 515.5.
-                        float iconX = goldEnd + (blueEnd - 40) / 2f;
+                        float iconX = goldEnd + (navyWidth - 40) / 2f;
                         // The bottom edge sits 50pt below the top, so the 40pt icon spans from
                         // 10pt to 50pt below the top edge, inside the 60pt band.
                         float iconY = pageHeight - 50;
