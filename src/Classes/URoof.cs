@@ -1027,12 +1027,10 @@ namespace UValueCalculator.Classes
 
                         if (DeltaBeam > 0)
                         {
-                            double rUpper = RUpper;
-                            double rLower = RLower;
                             // A DeltaBeam-weighted blend of the two bounds. For example, with
                             // DeltaBeam 0.3, RLower 2.0 and RUpper 3.0 this gives 0.3*3.0 +
                             // 0.7*2.0 = 2.3.
-                            TotalThermalResistance = DeltaBeam * rUpper + (1 - DeltaBeam) * rLower;
+                            TotalThermalResistance = DeltaBeam * RUpper + (1 - DeltaBeam) * RLower;
                             UValue = 1 / TotalThermalResistance;
                         }
                         else

@@ -15,13 +15,11 @@ namespace UValueCalculator.Classes.FlrElements
 
         /// <summary>
         /// Always acts on the selected entry's floor. Nothing happens if there is no selected
-        /// entry, or if its Floor is not a UFloor.
+        /// entry, or if it has no Floor.
         /// </summary>
         public void ManageFloorElements()
         {
-            // With "as", a Floor of another type gives null and ends the call quietly, not with an
-            // exception.
-            var floor = CurrentData.Instance.SelectedUinfo?.Floor as UFloor;
+            var floor = CurrentData.Instance.SelectedUinfo?.Floor;
             var currentUinfo = CurrentData.Instance.SelectedUinfo;
             if (floor == null || currentUinfo == null) return;
 

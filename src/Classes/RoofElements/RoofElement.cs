@@ -38,9 +38,9 @@ namespace UValueCalculator.Classes.RoofElements
         /// </summary>
         public void ManageRoofElements(URoof targetRoof = null)
         {
-            // The cast and the null check allow a selected entry whose Roof is unset; this then
-            // falls through to the early return below.
-            var roof = targetRoof ?? (URoof)CurrentData.Instance.SelectedUinfo?.Roof;
+            // The null check allows a selected entry whose Roof is unset; this then falls through
+            // to the early return below.
+            var roof = targetRoof ?? CurrentData.Instance.SelectedUinfo?.Roof;
             var uInfo = CurrentData.Instance.SelectedUinfo;
             // DoCalcNow is cleared before the null test, so the flag is switched off even when the
             // roof is missing and nothing else is done.
