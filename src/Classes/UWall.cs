@@ -178,8 +178,8 @@ namespace UValueCalculator.Classes
                         CalculateStudU();
                     }
 
-                    // The order matters: CalculateAirDeltaU may reassign AirLayer, and several methods
-                    // read TotalThermalResistance from the base run above.
+                    // The order matters: CalculateAirDeltaU may reassign AirLayer, and several
+                    // methods read TotalThermalResistance from the base run above.
                     CalculateAirDeltaU();
                     CalculateFixingDeltaU();
                     CalculateBracketsDeltaU();

@@ -2121,8 +2121,7 @@ public class UWindow : BaseCalculation, INotifyPropertyChanged, INotifyDataError
 
             var psiTotal = GetLinearThermalTransmittance();
             double l = 0;
-            // ag1 to ag3 are the frame member areas, glazedArea is the glazed area and totalArea is width
-            // × height, all in m².
+            // ag1 to ag3 are the frame member areas and totalArea is width × height, all in m².
             var (ag1, ag2, ag3, glazedArea, totalArea) = CalculateFrameAreas();
 
             // Steel framing
